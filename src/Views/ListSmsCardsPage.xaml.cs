@@ -1,0 +1,13 @@
+using Xamarin.Forms;
+
+namespace BrileRen.Views
+{
+    public partial class ListSmsCardsPage : ContentPage
+    {
+        public ListSmsCardsPage()
+        {
+            InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+        }
+    }
+}

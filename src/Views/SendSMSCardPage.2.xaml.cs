@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace BrileRen.Views
+{
+    public partial class SendSMSCardPage : ContentPage
+    {
+    }
+}
