@@ -48,7 +48,7 @@ namespace BrileRen
             // Each page is registered under its type name, which navigation paths must match.
             containerRegistry.RegisterForNavigation<NavigationPage>();
             containerRegistry.RegisterForNavigation<InicioPage>();
-            containerRegistry.RegisterForNavigation<MainPage>();
+            containerRegistry.RegisterForNavigation<NavigatorPage>();
             containerRegistry.RegisterForNavigation<ShowRelprevPage>();
             containerRegistry.RegisterForNavigation<ListRelprevPage>();
             containerRegistry.RegisterForNavigation<ListTestimoniesPage>();

@@ -21,7 +21,7 @@ namespace BrileRen.Services
         public static string GetUrlBase()
         {
             string HOST = "https://reports.example/api/v1";            
-            return HOST;
+            return Environment.GetEnvironmentVariable("BRILEREN_API_URL") ?? HOST;
         }
 
         public static async Task<HttpResponseMessage> Post(string URL, StringContent content, bool identify)

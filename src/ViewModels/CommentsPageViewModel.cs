@@ -2,7 +2,6 @@ using BrileRen.Models;
 using Prism.Commands;
 using Prism.Mvvm;
 using Prism.Navigation;
-using Prism.Services;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

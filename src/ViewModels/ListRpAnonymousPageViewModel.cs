@@ -107,9 +107,9 @@ namespace BrileRen.ViewModels
             SearchCommand = new DelegateCommand(Search);
             SearchRelprevsCommand = new DelegateCommand(SearchRelprevs);
             _navigationService = navigationService;
-            // Relprevs must not be null here. The two visibility flags are always set as
-            // opposites, so either the list or the empty message is shown.
-            if (Relprevs.Count > 0)
+            // Relprevs is null when the signed-in user has no reports. The two visibility flags are
+            // always set as opposites, so either the list or the empty message is shown.
+            if (Relprevs?.Count > 0)
             {
                 ListViewVisible = true;
                 NaoTemRelprev = false;

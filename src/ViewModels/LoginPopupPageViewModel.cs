@@ -3,9 +3,7 @@ using BrileRen.Models;
 using BrileRen.Services;
 using BrileRen.Util;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Navigation;
-using Prism.Services;
 
 namespace BrileRen.ViewModels
 {

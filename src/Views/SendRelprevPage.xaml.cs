@@ -318,18 +318,16 @@ namespace BrileRen.Views
 
             if (t.DataSelecionada.Date == DateTime.Now.Date)
             {
-                if (await DialogService.MostrarAlertaYesNotAsync(AppLang.lblWarning, t.DataSelecionada.Date.ToShortDateString() + " " + t.Horaselecionada.ToString(@"hh\:mm") + " " + AppLang.ConfirmDate))
-                {
-                    if (await DialogService.MostrarAlertaAsync(AppLang.TitleRelprev, AppLang.lblRelprevNotice))
-                    {
-                        await ShippingPreparation();
-                    }
-                    else
-                    {
-                        DialogService.MsgLong(AppLang.MsgNoConditions);
-                    }
-                }
-                return;
+                if (!await DialogService.MostrarAlertaYesNotAsync(AppLang.lblWarning, t.DataSelecionada.Date.ToShortDateString() + " " + t.Horaselecionada.ToString(@"hh\:mm") + " " + AppLang.ConfirmDate))
+                    return;
+            }
+            if (await DialogService.MostrarAlertaAsync(AppLang.TitleRelprev, AppLang.lblRelprevNotice))
+            {
+                await ShippingPreparation();
+            }
+            else
+            {
+                DialogService.MsgLong(AppLang.MsgNoConditions);
             }
         }
 

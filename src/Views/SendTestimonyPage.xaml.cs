@@ -6,7 +6,6 @@ using System;
 using Xamarin.Forms;
 using Plugin.AudioRecorder;
 using Plugin.FileUploader;
-using BrileRen.Objects;
 using Plugin.Media;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +14,6 @@ using Plugin.FileUploader.Abstractions;
 using BrileRen.Services;
 using BrileRen.Util;
 using System.Threading.Tasks;
-using BrileRen.Constants;
 using FormsVideoLibrary;
 
 namespace BrileRen.Views

@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BrileRen.Business;
 using BrileRen.Converter;
 using BrileRen.Helpers;
 using Plugin.FileUploader;
@@ -45,11 +44,6 @@ namespace BrileRen.Views
         private Button Upload;
 
         #endregion
-
-        public ShowRelprevPage()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the whole page in code; bindings resolve against the view model wired by
@@ -181,7 +175,7 @@ namespace BrileRen.Views
             };
             attachmentTapped.SetBinding(EventToCommandBehavior.CommandProperty, "ItemAttachmentTappedCommand");
             AttachmentsList.Behaviors.Add(attachmentTapped);
-            AttachmentsList.ItemTemplate = new DataTemplate(LoadAttachmentTemplate);
+            AttachmentsList.ItemTemplate = CreateAttachmentTemplate();
 
             var attachments = new StackLayout { Orientation = StackOrientation.Vertical };
             attachments.Children.Add(attachmentsTitle);

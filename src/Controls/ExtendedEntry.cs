@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace BrileRen.Controls
+{
+    /// <summary>
+    /// The forms' entry; its look comes from the styles.
+    /// </summary>
+    public class ExtendedEntry : Entry
+    {
+    }
+}

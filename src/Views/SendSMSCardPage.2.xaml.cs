@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace BrileRen.Views
-{
-    public partial class SendSMSCardPage : ContentPage
-    {
-    }
-}
