@@ -15,8 +15,7 @@ namespace BrileRen.Database
     {
         private static SQLiteConnection Open()
         {
-            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            Directory.CreateDirectory(folder);
+            string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
             var database = new SQLiteConnection(Path.Combine(folder, "BrileRen.db3"));
             database.CreateTable<Config>();
             database.CreateTable<Hash_Ids>();

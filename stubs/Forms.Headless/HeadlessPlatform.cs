@@ -24,10 +24,11 @@ namespace Forms.Headless
 
         public string Title { get; }
         public string Message { get; }
+        /// <summary>The accept button; for a one-button alert, its only button.</summary>
         public string Accept { get; }
-        /// <summary>Null for a one-button alert.</summary>
+        /// <summary>The cancel button; null for a one-button alert.</summary>
         public string Cancel { get; }
-        /// <summary>True when the accept button was tapped.</summary>
+        /// <summary>True when the accept button (or the only button) was tapped.</summary>
         public bool Answer { get; }
 
         public override string ToString() =>
@@ -247,15 +248,24 @@ namespace Forms.Headless
         private static void OnAlert(Page page, AlertArguments arguments)
         {
             AlertRecord alert;
+            bool result;
             lock (Gate)
             {
-                // A one-button alert has only accept to tap, and leaves the queued answers for the questions.
-                bool answer = arguments.Cancel == null || AlertAnswers.Count == 0 || AlertAnswers.Dequeue();
-                alert = new AlertRecord(arguments.Title, arguments.Message, arguments.Accept, arguments.Cancel, answer);
+                if (arguments.Accept == null)
+                {
+                    // DisplayAlert(title, message, cancel): one button to tap; it takes no queued answer.
+                    alert = new AlertRecord(arguments.Title, arguments.Message, arguments.Cancel, null, true);
+                    result = false;
+                }
+                else
+                {
+                    result = AlertAnswers.Count == 0 || AlertAnswers.Dequeue();
+                    alert = new AlertRecord(arguments.Title, arguments.Message, arguments.Accept, arguments.Cancel, result);
+                }
                 AlertLog.Add(alert);
             }
             Console.WriteLine("[alert] " + alert);
-            Loop.Post(() => arguments.SetResult(alert.Answer));
+            Loop.Post(() => arguments.SetResult(result));
         }
 
         // ---- pages on screen ----
