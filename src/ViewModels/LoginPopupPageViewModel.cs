@@ -15,8 +15,6 @@ namespace BrileRen.ViewModels
     {
         private INavigationService _navigationService { get; }
 
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
-
         private string _username;
         public string Username
         {
@@ -42,11 +40,7 @@ namespace BrileRen.ViewModels
         public string Email
         {
             get => _email;
-            set 
-            { 
-                _email = value;
-                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(Email)));
-            }
+            set => SetProperty(ref _email, value);
         }
 
         private bool _isloading;

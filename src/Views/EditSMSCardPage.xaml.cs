@@ -152,9 +152,6 @@ namespace BrileRen.Views
             };
             //Uploading File Sync
 
-            CrossFileUploader.Current.FileUploadCompleted += Current_FileUploadCompleted;
-            CrossFileUploader.Current.FileUploadError += Current_FileUploadError;
-            CrossFileUploader.Current.FileUploadProgress += Current_FileUploadProgress;
         }
 
         void Current_FileUploadProgress(object sender, FileUploadProgress e)
@@ -356,9 +353,21 @@ namespace BrileRen.Views
             TestemunhoImage.Source = t.FilePath;
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            CrossFileUploader.Current.FileUploadCompleted -= Current_FileUploadCompleted;
+            CrossFileUploader.Current.FileUploadError -= Current_FileUploadError;
+            CrossFileUploader.Current.FileUploadProgress -= Current_FileUploadProgress;
+        }
+
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            // The shared CrossFileUploader reports to the page on screen only.
+            CrossFileUploader.Current.FileUploadCompleted += Current_FileUploadCompleted;
+            CrossFileUploader.Current.FileUploadError += Current_FileUploadError;
+            CrossFileUploader.Current.FileUploadProgress += Current_FileUploadProgress;
             Task.Delay(1000);
             OpenFrames();
         }

@@ -85,15 +85,22 @@ namespace BrileRen.Views
             };
 
 
-            // These handlers go on the shared CrossFileUploader instance, so completion, error and
-            // progress from any upload started here arrive in this page.
-            CrossFileUploader.Current.FileUploadCompleted += Current_FileUploadCompleted;
-            CrossFileUploader.Current.FileUploadError += Current_FileUploadError;
-            CrossFileUploader.Current.FileUploadProgress += Current_FileUploadProgress;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            CrossFileUploader.Current.FileUploadCompleted -= Current_FileUploadCompleted;
+            CrossFileUploader.Current.FileUploadError -= Current_FileUploadError;
+            CrossFileUploader.Current.FileUploadProgress -= Current_FileUploadProgress;
         }
 
         protected async override void OnAppearing()
         {
+            // The shared CrossFileUploader reports to the page on screen only.
+            CrossFileUploader.Current.FileUploadCompleted += Current_FileUploadCompleted;
+            CrossFileUploader.Current.FileUploadError += Current_FileUploadError;
+            CrossFileUploader.Current.FileUploadProgress += Current_FileUploadProgress;
             // Setup runs only on the first appearance. Later appearances, such as returning from
             // the camera or gallery, keep the current state.
             if (HasInitialized)

@@ -134,11 +134,6 @@ namespace BrileRen.Views {
             };
             #endregion
 
-            // These handlers attach to the shared CrossFileUploader instance, so every new page
-            // instance adds another set of subscriptions to the same events.
-            CrossFileUploader.Current.FileUploadCompleted += Current_FileUploadCompleted;
-            CrossFileUploader.Current.FileUploadError += Current_FileUploadError;
-            CrossFileUploader.Current.FileUploadProgress += Current_FileUploadProgress;
 
         }
 
@@ -354,8 +349,20 @@ namespace BrileRen.Views {
         }
 
         #region Carregamento dos frames de imagem, video e audio
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            CrossFileUploader.Current.FileUploadCompleted -= Current_FileUploadCompleted;
+            CrossFileUploader.Current.FileUploadError -= Current_FileUploadError;
+            CrossFileUploader.Current.FileUploadProgress -= Current_FileUploadProgress;
+        }
+
         protected override void OnAppearing() {
             base.OnAppearing();
+            // The shared CrossFileUploader reports to the page on screen only.
+            CrossFileUploader.Current.FileUploadCompleted += Current_FileUploadCompleted;
+            CrossFileUploader.Current.FileUploadError += Current_FileUploadError;
+            CrossFileUploader.Current.FileUploadProgress += Current_FileUploadProgress;
             Task.Delay(1000);
             OpenFrames();
         }

@@ -104,9 +104,23 @@ namespace BrileRen.Views
                 TestemunhoImage.Source = filePath;
             };
 
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // The shared CrossFileUploader reports to the page on screen only.
             CrossFileUploader.Current.FileUploadCompleted += Current_FileUploadCompleted;
             CrossFileUploader.Current.FileUploadError += Current_FileUploadError;
             CrossFileUploader.Current.FileUploadProgress += Current_FileUploadProgress;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            CrossFileUploader.Current.FileUploadCompleted -= Current_FileUploadCompleted;
+            CrossFileUploader.Current.FileUploadError -= Current_FileUploadError;
+            CrossFileUploader.Current.FileUploadProgress -= Current_FileUploadProgress;
         }
 
         private void Current_FileUploadProgress(object sender, FileUploadProgress e)
