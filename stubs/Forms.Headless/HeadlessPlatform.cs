@@ -71,6 +71,8 @@ namespace Forms.Headless
                 Device.Info = new HeadlessDeviceInfo();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
+                // Xamarin.Forms.Xaml's [Dependency] services (IResourcesLoader, for StyleSheet sources) as on a phone.
+                Xamarin.Forms.Internals.Registrar.ExtraAssemblies = new[] { typeof(Xamarin.Forms.Xaml.Extensions).Assembly };
                 MessagingCenter.Subscribe<Page, AlertArguments>(AlertSubscriber, Page.AlertSignalName, OnAlert);
                 _loop = loop;
             }
