@@ -185,6 +185,7 @@ namespace BrileRen.Views
             else
             {
                 DialogService.MsgLong(AppLang.MsgNoConditions);
+                Upload.IsEnabled = true;
             }
         }
 

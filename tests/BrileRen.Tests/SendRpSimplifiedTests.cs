@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
+using BrileRen.Database;
+using BrileRen.Lang;
+using BrileRen.ViewModels;
+using BrileRen.Views;
+using Forms.Headless;
+using Xamarin.Forms;
+using Xunit;
+
+namespace BrileRen.Tests
+{
+    public class SendRpSimplifiedTests : AppTest
+    {
+        static SendRpSimplifiedPage Open(string option)
+        {
+            Screen.Tap("Preencher EOH");
+            HeadlessPlatform.WaitForPage<NewRelprevPage>();
+            Screen.Tap(option);
+            return HeadlessPlatform.WaitForPage<SendRpSimplifiedPage>();
+        }
+
+        static string Shown() =>
+            HeadlessPlatform.Invoke(() => (Screen.FindByName<Image>("TestemunhoImage").Source as FileImageSource)?.File);
+
+        static JsonNode Search(string hashId)
+        {
+            using var http = new HttpClient();
+            var body = new StringContent("{\"hash_id\":\"" + hashId + "\"}", Encoding.UTF8, "application/json");
+            var answer = http.PostAsync(Environment.GetEnvironmentVariable("BRILEREN_API_URL") + "/relprevs/search.json", body).Result;
+            return JsonNode.Parse(answer.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void GalleryTwoImagesOneRemovedSentAnonymously()
+        {
+            Open("Galeria");
+            HeadlessPlatform.WaitUntil(() => Shown() != null);
+            var first = Shown();
+            Screen.Tap("+");
+            HeadlessPlatform.WaitUntil(() => Shown() != first);
+            var second = Shown();
+            Screen.Tap("<");
+            Assert.Equal(first, Shown());
+            Screen.Tap(">");
+            Assert.Equal(second, Shown());
+            Screen.Tap(Screen.FindByImage("icone_trash.png"));
+            Assert.Equal(first, Shown());
+
+            var subject = "Foto na pista " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Screen.Type(Screen.FindByName<Entry>("Subject"), subject);
+            Screen.Type(Screen.FindByName<Entry>("Name"), "Joana Lima");
+            Screen.Tap("Enviar");
+            var final = HeadlessPlatform.WaitForPage<SendTestimonyFinalPage>();
+            Assert.Equal(AppLang.lblRelprevNotice, HeadlessPlatform.Alerts.Single().Message);
+
+            var hashId = new ConfigDataAccess().GetHashIds().Single();
+            Assert.Contains(AppLang.lblProtocol + ": " + hashId, Screen.Texts());
+            var relprev = Search(hashId);
+            Assert.Equal(subject, (string)relprev["subject"]);
+            Assert.Equal("Joana Lima", (string)relprev["name"]);
+            Assert.Null(relprev["user"]);
+            Assert.NotNull(relprev["event_date"]);
+            var attachment = relprev["attachments"].AsArray().Single();
+            Assert.Equal(Path.GetFileName(first), (string)attachment["anexo_file_name"]);
+            Assert.True((bool)attachment["image_type"]);
+        }
+
+        [Fact]
+        public void AudioIsRecordedAndPlayedAndWithoutMediaNothingIsSent()
+        {
+            var page = Open("Áudio");
+            var vm = (SendRpSimplifiedPageViewModel)page.BindingContext;
+            Assert.True(Screen.FindByName<Frame>("FrameRecordAudio").IsVisible);
+
+            Screen.Tap("Enviar");
+            HeadlessPlatform.WaitUntil(() => HeadlessPlatform.LastAlert?.Message == AppLang.lblWithoutMedia);
+            Assert.Empty(new ConfigDataAccess().GetHashIds());
+            Assert.Same(page, Screen.Page);
+
+            Screen.Tap("Gravar");
+            var stop = Screen.FindByName<Button>("bntStop");
+            HeadlessPlatform.WaitUntil(() => stop.IsEnabled);
+            Screen.Tap(stop);
+            var play = Screen.FindByName<Button>("bntPlay");
+            HeadlessPlatform.WaitUntil(() => play.IsEnabled && !stop.IsEnabled);
+            var file = HeadlessPlatform.Invoke(() => vm.Paths.Single());
+            Assert.Equal(file, vm.FilePath);
+            Assert.Equal("RIFF", Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 4));
+
+            Screen.Tap(play);
+            HeadlessPlatform.WaitUntil(() => play.BackgroundColor == Color.FromHex("#6f94dc"));
+            Assert.Same(page, Screen.Page);
+        }
+    }
+}
