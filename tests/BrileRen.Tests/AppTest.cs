@@ -1,10 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
 using BrileRen.Host;
 using BrileRen.Server;
 using BrileRen.Views;
 using Forms.Headless;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,7 +21,7 @@ namespace BrileRen.Tests
     /// </summary>
     public abstract class AppTest : IDisposable
     {
-        static readonly Lazy<string> Api = new Lazy<string>(() =>
+        static readonly Lazy<string> ApiUrl = new Lazy<string>(() =>
         {
             var server = ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" }, Directory.CreateTempSubdirectory("brileren-server").FullName);
             server.StartAsync().GetAwaiter().GetResult();
@@ -26,10 +30,54 @@ namespace BrileRen.Tests
 
         protected AppTest()
         {
-            Environment.SetEnvironmentVariable("BRILEREN_API_URL", Api.Value);
+            Environment.SetEnvironmentVariable("BRILEREN_API_URL", ApiUrl.Value);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("brileren-data").FullName);
             BrileRen.Host.Program.Start();
             HeadlessPlatform.WaitForPage<InicioPage>();
+        }
+
+        /// <summary>The server's JSON answer to a GET of the path, or to a POST of this JSON.</summary>
+        protected static JsonNode Api(string path, string json = null)
+        {
+            using var http = new HttpClient();
+            string url = ApiUrl.Value + "/" + path;
+            var answer = json == null ? http.GetAsync(url).Result : http.PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).Result;
+            return JsonNode.Parse(answer.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>The server's report with this protocol.</summary>
+        protected static JsonNode Report(string protocol) => Api("relprevs/search.json", "{\"hash_id\":\"" + protocol + "\"}");
+
+        protected static void OpenMenu(string item = null)
+        {
+            Screen.Tap(Screen.FindByImage("icone_app_menu.png"));
+            HeadlessPlatform.WaitForPage<MenuPage>();
+            if (item != null)
+                Screen.Tap(item);
+        }
+
+        protected static void GoHome()
+        {
+            Screen.Tap(Screen.FindByImage("icone_app_home.png"));
+            HeadlessPlatform.WaitForPage<InicioPage>();
+        }
+
+        /// <summary>Signs in from the side menu's login item.</summary>
+        protected static void SignIn(string user, string password)
+        {
+            OpenMenu("Entrar");
+            HeadlessPlatform.WaitForPage<LoginPopupPage>();
+            Screen.Type(Screen.FindByName<Entry>("Username"), user);
+            Screen.Type(Screen.FindByName<Entry>("Password"), password);
+            Screen.Tap(Screen.FindByName<Button>("Login"));
+            HeadlessPlatform.WaitForPage<InicioPage>();
+        }
+
+        /// <summary>The protocol the confirmation page shows.</summary>
+        protected static string ShownProtocol()
+        {
+            HeadlessPlatform.WaitForPage<SendTestimonyFinalPage>();
+            return Screen.Texts().Single(t => t.StartsWith("Protocolo: ")).Substring("Protocolo: ".Length);
         }
 
         public void Dispose()

@@ -97,39 +97,15 @@ namespace BrileRen.Tests
             HeadlessPlatform.WaitUntil(() => Screen.FindByName<Image>("TestemunhoImage")?.Source != null);
             Screen.Type(Screen.FindByName<Entry>("Subject"), subject);
             Screen.Tap(Screen.FindByName<Button>("Upload"));
-            HeadlessPlatform.WaitForPage<SendTestimonyFinalPage>();
-            string protocol = Screen.Texts().First(t => t.StartsWith("Protocolo: ")).Substring("Protocolo: ".Length);
+            string protocol = ShownProtocol();
             GoHome();
             return protocol;
-        }
-
-        static void GoHome()
-        {
-            Screen.Tap(Screen.FindByImage("icone_app_home.png"));
-            HeadlessPlatform.WaitForPage<InicioPage>();
-        }
-
-        static void OpenMenu(string item)
-        {
-            Screen.Tap(Screen.FindByImage("icone_app_menu.png"));
-            HeadlessPlatform.WaitForPage<MenuPage>();
-            Screen.Tap(item);
         }
 
         static void OpenConsult()
         {
             OpenMenu("Consultar EOH");
             HeadlessPlatform.WaitForPage<ListRpAnonymousPage>();
-        }
-
-        static void SignIn(string user, string password)
-        {
-            OpenMenu("Entrar");
-            HeadlessPlatform.WaitForPage<LoginPopupPage>();
-            Screen.Type(Screen.FindByName<Entry>("Username"), user);
-            Screen.Type(Screen.FindByName<Entry>("Password"), password);
-            Screen.Tap(Screen.FindByName<Button>("Login"));
-            HeadlessPlatform.WaitForPage<InicioPage>();
         }
     }
 }

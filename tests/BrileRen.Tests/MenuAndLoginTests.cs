@@ -18,12 +18,6 @@ namespace BrileRen.Tests
         static UsuarioLogado Stored() => new ConfigDataAccess().GetUsuario();
         static Entry Field(string name) => Screen.FindByName<Entry>(name);
 
-        static void OpenMenu()
-        {
-            Screen.Tap(Screen.FindByImage("icone_app_menu.png"));
-            HeadlessPlatform.WaitForPage<MenuPage>();
-        }
-
         static void Open(string text, Type page)
         {
             Screen.Tap(text);

@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
-using System.Text.Json.Nodes;
 using BrileRen.Database;
 using BrileRen.Host;
 using BrileRen.Lang;
@@ -36,21 +33,6 @@ namespace BrileRen.Tests
 
         static void Send() => Screen.Tap(Named<Button>("Upload"));
 
-        static string ShownProtocol()
-        {
-            HeadlessPlatform.WaitForPage<SendTestimonyFinalPage>();
-            var label = Screen.FindByText(AppLang.lblProtocol + ": ");
-            return ((Label)label).Text.Substring(AppLang.lblProtocol.Length + 2);
-        }
-
-        static JsonNode Search(string hashId)
-        {
-            using var http = new HttpClient();
-            var body = new StringContent("{\"hash_id\":\"" + hashId + "\"}", Encoding.UTF8, "application/json");
-            var response = http.PostAsync(Environment.GetEnvironmentVariable("BRILEREN_API_URL") + "/relprevs/search.json", body).Result;
-            return JsonNode.Parse(response.Content.ReadAsStringAsync().Result);
-        }
-
         [Fact]
         public void AnonymousReportWithTwoGalleryImagesIsStoredAndConfirmed()
         {
@@ -80,7 +62,7 @@ namespace BrileRen.Tests
             Assert.Equal(AppLang.lblRelprevNotice, HeadlessPlatform.LastAlert.Message);
             Assert.Contains(protocol, new ConfigDataAccess().GetHashIds());
 
-            var relprev = Search(protocol);
+            var relprev = Report(protocol);
             Assert.Equal(subject, (string)relprev["subject"]);
             Assert.Equal("Pátio 2", (string)relprev["place"]);
             Assert.Equal(yesterday.ToString("yyyy-MM-dd"), (string)relprev["event_date"]);
@@ -138,7 +120,7 @@ namespace BrileRen.Tests
             Send();
             string protocol = ShownProtocol();
 
-            var relprev = Search(protocol);
+            var relprev = Report(protocol);
             Assert.Equal(subject, (string)relprev["subject"]);
             Assert.Equal("Carlos Mendes", (string)relprev["user"]["name"]);
         }

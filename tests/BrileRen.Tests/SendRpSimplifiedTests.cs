@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Text;
-using System.Text.Json.Nodes;
 using BrileRen.Database;
 using BrileRen.Lang;
 using BrileRen.ViewModels;
@@ -26,14 +24,6 @@ namespace BrileRen.Tests
 
         static string Shown() =>
             HeadlessPlatform.Invoke(() => (Screen.FindByName<Image>("TestemunhoImage").Source as FileImageSource)?.File);
-
-        static JsonNode Search(string hashId)
-        {
-            using var http = new HttpClient();
-            var body = new StringContent("{\"hash_id\":\"" + hashId + "\"}", Encoding.UTF8, "application/json");
-            var answer = http.PostAsync(Environment.GetEnvironmentVariable("BRILEREN_API_URL") + "/relprevs/search.json", body).Result;
-            return JsonNode.Parse(answer.Content.ReadAsStringAsync().Result);
-        }
 
         [Fact]
         public void GalleryTwoImagesOneRemovedSentAnonymously()
@@ -60,7 +50,7 @@ namespace BrileRen.Tests
 
             var hashId = new ConfigDataAccess().GetHashIds().Single();
             Assert.Contains(AppLang.lblProtocol + ": " + hashId, Screen.Texts());
-            var relprev = Search(hashId);
+            var relprev = Report(hashId);
             Assert.Equal(subject, (string)relprev["subject"]);
             Assert.Equal("Joana Lima", (string)relprev["name"]);
             Assert.Null(relprev["user"]);

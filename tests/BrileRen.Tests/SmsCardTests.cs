@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Text.Json.Nodes;
 using BrileRen.Views;
 using Forms.Headless;
 using Xamarin.Forms;
@@ -18,13 +16,6 @@ namespace BrileRen.Tests
         static void Step(int n) => Screen.Tap(Screen.FindByName<Button>("Page" + n));
         static bool Marked(string cell) => ((Button)Screen.FindByText(cell)).TextColor == Color.White;
 
-        static void OpenMenu(string item)
-        {
-            Screen.Tap(Screen.FindByImage("icone_app_menu.png"));
-            HeadlessPlatform.WaitForPage<MenuPage>();
-            Screen.Tap(item);
-        }
-
         static void FillData(string place)
         {
             Screen.Pick(Screen.Find<Picker>(), Unit);
@@ -40,8 +31,7 @@ namespace BrileRen.Tests
         static string Send()
         {
             Screen.Tap("Enviar cartão");
-            HeadlessPlatform.WaitForPage<SendTestimonyFinalPage>();
-            return Screen.Texts().Single(t => t.StartsWith("Protocolo: ")).Substring("Protocolo: ".Length);
+            return ShownProtocol();
         }
 
         // Risk 2D (19), deviation B2 = 3, step 4 filled; no file, so the plain JSON post.
@@ -61,13 +51,6 @@ namespace BrileRen.Tests
         {
             Screen.Type(Screen.Find<Entry>(), protocol);
             Screen.Tap(Screen.FindByImage("icones_busca_relprev.png"));
-        }
-
-        static JsonNode Card(string hash)
-        {
-            using var http = new HttpClient();
-            var body = http.GetStringAsync(Environment.GetEnvironmentVariable("BRILEREN_API_URL") + "/sms_cards/" + hash).Result;
-            return JsonNode.Parse(body)["sms_card"];
         }
 
         [Fact]
@@ -96,7 +79,7 @@ namespace BrileRen.Tests
             var hash = Send();
             Assert.Contains("Cartão SMS enviado com sucesso!", Screen.Texts());
 
-            var card = Card(hash);
+            var card = Api("sms_cards/" + hash)["sms_card"];
             Assert.Equal("Observação " + Tag, (string)card["observation"]);
             Assert.Equal("12", (string)card["risk_analysis_id"]);
             Assert.Equal(Unit, (string)card["configuration_unit"]["name"]);
@@ -113,12 +96,7 @@ namespace BrileRen.Tests
         [Fact]
         public void ManagerConsultsAndEditsCard()
         {
-            OpenMenu("Entrar");
-            HeadlessPlatform.WaitForPage<LoginPopupPage>();
-            Screen.Type(Screen.FindByName<Entry>("Username"), "ana.souza");
-            Screen.Type(Screen.FindByName<Entry>("Password"), "gestor123");
-            Screen.Tap(Screen.FindByName<Button>("Login"));
-            HeadlessPlatform.WaitForPage<InicioPage>();
+            SignIn("ana.souza", "gestor123");
             Screen.Tap("Preencher EOB");
             HeadlessPlatform.WaitForPage<SendSMSCardPage>();
             var hash = SendQuickCard("Pátio " + Tag);
@@ -146,7 +124,7 @@ namespace BrileRen.Tests
             Assert.Equal(hash, Send());
             Assert.Contains("Cartão SMS alterado com sucesso!", Screen.Texts());
 
-            var card = Card(hash);
+            var card = Api("sms_cards/" + hash)["sms_card"];
             Assert.Equal("21", (string)card["risk_analysis_id"]);
             Assert.Equal("Pátio editado " + Tag, (string)card["place"]);
             Assert.Equal(Unit, (string)card["configuration_unit"]["name"]);

@@ -15,8 +15,7 @@ namespace BrileRen.Tests
             Assert.IsType<InicioPage>(((NavigationPage)first.Detail).CurrentPage);
             Assert.Contains("Versão " + new PlatformVersion().ConsultarVersao(), Screen.Texts());
 
-            Screen.Tap(Screen.FindByImage("icone_app_menu.png"));
-            HeadlessPlatform.WaitForPage<MenuPage>();
+            OpenMenu();
             Assert.True(first.IsPresented);
             Assert.IsType<MenuPage>(first.Master);
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using BrileRen.Lang;
 using BrileRen.Models;
 using BrileRen.Views;
@@ -15,15 +13,6 @@ namespace BrileRen.Tests
 {
     public class TestimonyTests : AppTest
     {
-        static readonly HttpClient Http = new HttpClient();
-
-        static string Api(string path, string json = null) =>
-            (json == null
-                ? Http.GetAsync(Environment.GetEnvironmentVariable("BRILEREN_API_URL") + "/" + path)
-                : Http.PostAsync(Environment.GetEnvironmentVariable("BRILEREN_API_URL") + "/" + path,
-                    new StringContent(json, Encoding.UTF8, "application/json")))
-            .Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result;
-
         static void AssertHomeAtRoot()
         {
             HeadlessPlatform.WaitForPage<InicioPage>();
@@ -49,7 +38,7 @@ namespace BrileRen.Tests
             Screen.Tap(upload);
             HeadlessPlatform.WaitUntil(() => HeadlessPlatform.LastAlert?.Message == AppLang.lblWithoutMedia && upload.IsEnabled);
             Assert.IsType<SendTestimonyPage>(Screen.Page);
-            Assert.DoesNotContain(tag, Api("configuration/testimonies.json"));
+            Assert.DoesNotContain(tag, Api("configuration/testimonies.json").ToJsonString());
 
             Screen.Tap(Screen.FindByImage("icone_fotografia.png"));
             HeadlessPlatform.WaitUntil(() => Screen.FindByName<Frame>("FrameImage").IsVisible);
@@ -91,12 +80,10 @@ namespace BrileRen.Tests
             Screen.Type(Screen.FindByName<Entry>("Subject"), subject);
             Screen.Tap(Screen.FindByName<Button>("Upload"));
 
-            HeadlessPlatform.WaitForPage<SendTestimonyFinalPage>();
+            string protocol = ShownProtocol();
             Assert.Equal(AppLang.lblRelprevNotice, HeadlessPlatform.LastAlert.Message);
             Assert.Contains(AppLang.SendRelprevSuccessfully, Screen.Texts());
-            string protocol = Screen.Texts().Single(t => t.StartsWith(AppLang.lblProtocol + ": "))
-                .Substring(AppLang.lblProtocol.Length + 2);
-            Assert.Contains(subject, Api("relprevs/search.json", "{\"hash_id\":\"" + protocol + "\"}"));
+            Assert.Equal(subject, (string)Report(protocol)["subject"]);
 
             Screen.Tap(AppLang.lblCopy);
             Assert.Equal(protocol, CrossClipboard.Current.GetText());
