@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using BrileRen.Database;
 using BrileRen.Views;
 using Forms.Headless;
 using Xamarin.Forms;
@@ -15,6 +16,7 @@ namespace BrileRen.Tests
             string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
             string first = SendByGallery("Falha A " + tag);
             SendByGallery("Falha B " + tag);
+            Assert.Equal(2, new ConfigDataAccess().GetHashIds().Count);
 
             OpenConsult();
             Assert.Contains("Falha A " + tag, Screen.Texts());
