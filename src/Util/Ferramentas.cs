@@ -72,8 +72,8 @@ namespace BrileRen.Util
         {
             HttpRequestMessage request = new HttpRequestMessage(method, url);
             request.Headers.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
-            Header header = new ConfigDataAccess().LerHeader();
-            if (identify && header.access_token != null)
+            Header header = identify ? new ConfigDataAccess().LerHeader() : new Header();
+            if (header.access_token != null)
             {
                 request.Headers.Add("client", header.client);
                 request.Headers.Add("access-token", header.access_token);
