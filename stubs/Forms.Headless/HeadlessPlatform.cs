@@ -80,9 +80,6 @@ namespace Forms.Headless
 
         private static MainLoop Loop => _loop ?? throw new InvalidOperationException("HeadlessPlatform.Start() has not been called.");
 
-        /// <summary>True when called on the main loop.</summary>
-        public static bool IsMainThread => Loop.IsCurrent;
-
         /// <summary>
         /// Shows the application's MainPage, as LoadApplication does on a phone, and follows it from then on: pages that
         /// come on screen get IsPlatformEnabled and Appearing, pages that leave get Disappearing. Clears the alerts and
@@ -121,36 +118,15 @@ namespace Forms.Headless
         /// </summary>
         public static Page CurrentPage => Invoke(() => Leaf(_application?.MainPage));
 
-        /// <summary>Every page on screen, outer pages first (for example NavigatorPage, its NavigationPage, InicioPage).</summary>
-        public static IReadOnlyList<Page> PagesOnScreen => Invoke(() => (IReadOnlyList<Page>)_shown.ToList());
-
         // ---- main loop ----
 
         /// <summary>Runs the function on the main loop; the task ends with its result.</summary>
-        public static Task<T> Run<T>(Func<T> function)
+        private static Task<T> Run<T>(Func<T> function)
         {
             var result = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
             Loop.Post(() =>
             {
                 try { result.SetResult(function()); }
-                catch (Exception e) { result.SetException(e); }
-            });
-            return result.Task;
-        }
-
-        /// <summary>Runs the action on the main loop.</summary>
-        public static Task Run(Action action) => Run(() => { action(); return true; });
-
-        /// <summary>Starts the async function on the main loop (its continuations stay there); the task ends when it ends.</summary>
-        public static Task Run(Func<Task> function) => Run(async () => { await function(); return true; });
-
-        /// <summary>Starts the async function on the main loop (its continuations stay there); the task ends with its result.</summary>
-        public static Task<T> Run<T>(Func<Task<T>> function)
-        {
-            var result = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-            Loop.Post(async () =>
-            {
-                try { result.SetResult(await function()); }
                 catch (Exception e) { result.SetException(e); }
             });
             return result.Task;

@@ -147,18 +147,6 @@ namespace Forms.Headless
                 view.Text = text;
             });
 
-        /// <summary>Presses the keyboard's return key on an Entry (Completed, ReturnCommand), or leaves an Editor (Completed).</summary>
-        public static void Complete(InputView view) =>
-            HeadlessPlatform.Invoke(() =>
-            {
-                EnsureReachable(view);
-                EnsureEnabled(view);
-                if (view is Entry entry)
-                    entry.SendCompleted();
-                else if (view is Editor editor)
-                    editor.SendCompleted();
-            });
-
         /// <summary>Picks the item at this index in a Picker.</summary>
         public static void Pick(Picker picker, int index) =>
             HeadlessPlatform.Invoke(() =>
@@ -178,15 +166,6 @@ namespace Forms.Headless
                 if (index < 0)
                     throw new ArgumentException($"The picker has no item \"{item}\": {string.Join(" | ", picker.Items)}", nameof(item));
                 Pick(picker, index);
-            });
-
-        /// <summary>Turns a Switch on or off.</summary>
-        public static void SetToggled(Switch view, bool on) =>
-            HeadlessPlatform.Invoke(() =>
-            {
-                EnsureReachable(view);
-                EnsureEnabled(view);
-                view.IsToggled = on;
             });
 
         /// <summary>Picks a date in a DatePicker.</summary>

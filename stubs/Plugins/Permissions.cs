@@ -29,27 +29,17 @@ namespace Plugin.Permissions
 
     public class PermissionsImplementation
     {
-        // When true, every check and request answers Denied (the user refuses); false by default.
+        // When true, every request answers Denied (the user refuses); false by default.
         public static bool Refuse { get; set; }
-
-        public Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission)
-        {
-            return Task.FromResult(Status());
-        }
 
         public Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions)
         {
             var answer = new Dictionary<Permission, PermissionStatus>();
             foreach (var permission in permissions)
             {
-                answer[permission] = Status();
+                answer[permission] = Refuse ? PermissionStatus.Denied : PermissionStatus.Granted;
             }
             return Task.FromResult(answer);
-        }
-
-        static PermissionStatus Status()
-        {
-            return Refuse ? PermissionStatus.Denied : PermissionStatus.Granted;
         }
     }
 }

@@ -24,7 +24,7 @@ namespace BrileRen.Tests
             Screen.Tap("Falha A " + tag);
             HeadlessPlatform.WaitForPage<ShowRelprevPage>();
             Assert.Contains(first, Screen.Texts());
-            Assert.Equal(1, Screen.Find<ListView>().ItemsSource.Cast<object>().Count());
+            Assert.Single(Screen.Find<ListView>().ItemsSource.Cast<object>());
 
             Comment("Primeiro " + tag);
             Comment("Segundo " + tag);

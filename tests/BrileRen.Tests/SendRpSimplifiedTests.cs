@@ -7,6 +7,7 @@ using BrileRen.Lang;
 using BrileRen.ViewModels;
 using BrileRen.Views;
 using Forms.Headless;
+using Plugin.Permissions;
 using Xamarin.Forms;
 using Xunit;
 
@@ -61,8 +62,21 @@ namespace BrileRen.Tests
         }
 
         [Fact]
-        public void AudioIsRecordedAndPlayedAndWithoutMediaNothingIsSent()
+        public void RefusedPermissionAudioCaptureAndMissingMedia()
         {
+            PermissionsImplementation.Refuse = true;
+            try
+            {
+                var refused = (SendRpSimplifiedPageViewModel)Open("Galeria").BindingContext;
+                HeadlessPlatform.WaitUntil(() => HeadlessPlatform.LastAlert?.Title == "Permission Denied");
+                Assert.Empty(refused.Paths);
+            }
+            finally
+            {
+                PermissionsImplementation.Refuse = false;
+            }
+            GoHome();
+
             var page = Open("Áudio");
             var vm = (SendRpSimplifiedPageViewModel)page.BindingContext;
             Assert.True(Screen.FindByName<Frame>("FrameRecordAudio").IsVisible);
