@@ -13,10 +13,9 @@ namespace BrileRen.Converter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            UsuarioLogado user = value as UsuarioLogado;
-            if (user?.username == null)
+            if ((value as UsuarioLogado)?.username == null)
                 return AppLang.btnEntrar;
-            return string.IsNullOrEmpty(user.name) ? user.username : user.name;
+            return new UserConverter().Convert(value, targetType, parameter, culture);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
