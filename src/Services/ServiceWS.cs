@@ -444,6 +444,8 @@ namespace BrileRen.Services
             {
                 return null;
             }
+            if (!resposta.IsSuccessStatusCode)
+                return null;
             try
             {
                 SmsCardEdit sms_editable = JsonConvert.DeserializeObject<SmsCardEdit>(resposta.Content.ReadAsStringAsync().GetAwaiter().GetResult());
@@ -451,7 +453,7 @@ namespace BrileRen.Services
             }
             catch
             {
-                return new SmsCardEdit();
+                return null;
             }
         }
 

@@ -578,8 +578,8 @@ namespace BrileRen.ViewModels
                 g4 = G4.ToString(),
                 g5 = G5
             };
-            // A risk id of 0 goes out as null, and so does a null Unit's id. The hour is not
-            // zero-padded, so 9:05 becomes "9:5". In the date pattern the "/" is replaced by the
+            // A risk id of 0 goes out as null, and so does a null Unit's id. The hour is
+            // zero-padded, so 9:05 goes as "09:05". In the date pattern the "/" is replaced by the
             // current culture's date separator.
             SmsCard Card = new SmsCard()
             {
@@ -591,7 +591,7 @@ namespace BrileRen.ViewModels
                 place = Place,
                 area_management = AreaManagement,
                 event_date = EventDate.Date.ToString("dd/MM/yyyy"),
-                event_hour = string.Format("{0}:{1}", EventHour.Hours, EventHour.Minutes),
+                event_hour = string.Format("{0:00}:{1:00}", EventHour.Hours, EventHour.Minutes),
                 observator = Observator,
                 number_of_people = NumberOfPeople.ToString(),
                 number_of_deviations = NumberOfDeviations.ToString(),
@@ -644,10 +644,10 @@ namespace BrileRen.ViewModels
             Observation = Card.observation;
             Recommendation = Card.recommendation;
             CurrentRiskId = StrToInt(Card.risk_analysis_id);
-            // -1 means no unit is selected. It stays -1 when the card has no unit or its unit id
-            // is not in Units. The Unit property itself is not set here.
+            // -1 means no unit is selected. It stays -1 when the card has no unit, Units could not
+            // be loaded or the unit id is not in Units. The Unit property itself is not set here.
             UnitIndex = -1;
-            if (Card.configuration_unit != null)
+            if (Card.configuration_unit != null && Units != null)
             {
                 int i = 0;
                 foreach (Unit unit in Units)

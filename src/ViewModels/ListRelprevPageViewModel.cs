@@ -21,7 +21,6 @@ namespace BrileRen.ViewModels
             get => _relprevs;
             set
             {
-                _relprevs = value;
                 SetProperty(ref _relprevs, value);
             }
         }

@@ -32,7 +32,6 @@ namespace BrileRen.ViewModels
             get => _listViewVisible;
             set
             {
-                _listViewVisible = value;
                 SetProperty(ref _listViewVisible, value);
             }
         }
@@ -42,7 +41,6 @@ namespace BrileRen.ViewModels
             get => _naoTemRelprev;
             set
             {
-                _naoTemRelprev = value;
                 SetProperty(ref _naoTemRelprev, value);
             }
         }
@@ -130,6 +128,8 @@ namespace BrileRen.ViewModels
             // The whole collection is replaced, so the list gets the new instance through
             // PropertyChanged.
             Relprevs = await ServiceWS.GetListRelprev(Words, Code);
+            ListViewVisible = Relprevs?.Count > 0;
+            NaoTemRelprev = !ListViewVisible;
             await Task.Delay(100);
 
             IsLoading = false;

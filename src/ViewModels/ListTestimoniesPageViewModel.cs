@@ -21,7 +21,6 @@ namespace BrileRen.ViewModels
             get => _testimonies;
             set
             {
-                _testimonies = value;
                 SetProperty(ref _testimonies, value);
             }
         }

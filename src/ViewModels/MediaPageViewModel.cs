@@ -142,7 +142,7 @@ namespace BrileRen.ViewModels
         {
             try
             {
-                WebClient client = new WebClient();
+                using WebClient client = new WebClient();
                 // DownloadFile blocks until the file is fully written, so playback starts only
                 // after the whole download. A failed download throws before Play is reached.
                 client.DownloadFile(Url, fileName);

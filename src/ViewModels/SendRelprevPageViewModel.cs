@@ -268,7 +268,6 @@ namespace BrileRen.ViewModels
             get => _relprev;
             set
             {
-                _relprev = value;
                 SetProperty(ref _relprev, value);
             }
         }

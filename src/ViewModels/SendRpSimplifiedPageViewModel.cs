@@ -329,7 +329,9 @@ namespace BrileRen.ViewModels
             });
             if (mediaFile == null)
             {
-                await _navigationService.GoBackAsync();
+                // A cancel leaves the page only when nothing is attached yet.
+                if (Paths.Count() == 0)
+                    await _navigationService.GoBackAsync();
                 return;
             }
             OpenImageFrame(mediaFile.Path);
@@ -357,7 +359,9 @@ namespace BrileRen.ViewModels
             });
             if (mediaFile == null)
             {
-                await _navigationService.GoBackAsync();
+                // A cancel leaves the page only when nothing is attached yet.
+                if (Paths.Count() == 0)
+                    await _navigationService.GoBackAsync();
                 return;
             }
             OpenImageFrame(mediaFile.Path);

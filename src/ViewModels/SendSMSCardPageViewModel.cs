@@ -551,7 +551,7 @@ namespace BrileRen.ViewModels
                 place = Place,
                 area_management = AreaManagement,
                 event_date = EventDate.Date.ToString("dd/MM/yyyy"),
-                event_hour = string.Format("{0}:{1}", EventHour.Hours, EventHour.Minutes),
+                event_hour = string.Format("{0:00}:{1:00}", EventHour.Hours, EventHour.Minutes),
                 observator = Observator,
                 number_of_people = NumberOfPeople.ToString(),
                 number_of_deviations = NumberOfDeviations.ToString(),

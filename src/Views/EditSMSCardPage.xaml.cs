@@ -28,6 +28,7 @@ namespace BrileRen.Views
         AudioRecorderService recorder;
         AudioPlayer player;
         bool isTimerRunning;
+        int timerRun;
         int seconds;
         int minutes;
 
@@ -209,8 +210,8 @@ namespace BrileRen.Views
             // non-null result; a null result leaves the user on the page.
             if (t.FilePathOne == null && t.FilePathTwo == null)
             {
-                // Progress is a 0 to 1 fraction, so 50 shows as a full bar.
-                progress.Progress = 50;
+                // Progress is a 0 to 1 fraction, so 0.5 shows a half bar.
+                progress.Progress = 0.5;
 
                 SmsCard resultado = await ServiceWS.EditSMSCard(card);
                 if (resultado != null)
@@ -361,14 +362,14 @@ namespace BrileRen.Views
             CrossFileUploader.Current.FileUploadProgress -= Current_FileUploadProgress;
         }
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
             // The shared CrossFileUploader reports to the page on screen only.
             CrossFileUploader.Current.FileUploadCompleted += Current_FileUploadCompleted;
             CrossFileUploader.Current.FileUploadError += Current_FileUploadError;
             CrossFileUploader.Current.FileUploadProgress += Current_FileUploadProgress;
-            Task.Delay(1000);
+            await Task.Delay(1000);
             OpenFrames();
         }
 
@@ -449,10 +450,13 @@ namespace BrileRen.Views
             seconds = 0;
             minutes = 0;
             isTimerRunning = true;
+            int run = ++timerRun;
             // The callback runs every second until StopTimer clears isTimerRunning; returning
             // false ends the timer.
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                // A timer that a later PlayTimer replaced stops here.
+                if (run != timerRun) { return false; }
                 seconds++;
 
                 // Pads to two digits, so 7 shows as "07" and 12 as "12".

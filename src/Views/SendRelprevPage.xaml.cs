@@ -31,6 +31,7 @@ namespace BrileRen.Views
         AudioRecorderService recorder;
         AudioPlayer player;
         bool isTimerRunning;
+        int timerRun;
         int seconds;
         int minutes;
         public SendRelprevPage()
@@ -53,8 +54,6 @@ namespace BrileRen.Views
                 {
                     return;
                 }
-                // A video replaces any earlier attachments, so Paths holds only the video.
-                Paths.Clear();
                 var mediaStorageOptions = new StoreVideoOptions()
                 {
                     Name = "video.mp4",
@@ -67,6 +66,8 @@ namespace BrileRen.Views
                 {
                     return;
                 }
+                // A video replaces any earlier attachments, so Paths holds only the video.
+                Paths.Clear();
                 // OpenVideoFrame does not set FilePath, so it is set here first.
                 t.FilePath = file.Path;
                 OpenVideoFrame(file.AlbumPath);
@@ -192,6 +193,11 @@ namespace BrileRen.Views
             {
                 return;
             }
+            // An image replaces a recorded audio or a video, as they replace images.
+            if (!t.IsImage)
+            {
+                Paths.Clear();
+            }
             OpenImageFrame(file.Path);
             Paths.Add(file.Path);
             // The newly taken image becomes the current one, which is always the last in Paths.
@@ -214,6 +220,11 @@ namespace BrileRen.Views
             if (file == null)
             {
                 return;
+            }
+            // An image replaces a recorded audio or a video, as they replace images.
+            if (!t.IsImage)
+            {
+                Paths.Clear();
             }
             OpenImageFrame(file.Path);
             Paths.Add(file.Path);
@@ -378,7 +389,7 @@ namespace BrileRen.Views
 
         async Task SendRelprevWithoutFile(bool identify)
         {
-            progress.Progress = 50;
+            progress.Progress = 0.5;
             var post = BuildPostRelprev();
             var relprev = await ServiceWS.SendRelprev(GetURL(identify), post, identify);
             if (relprev != null)
@@ -532,8 +543,14 @@ namespace BrileRen.Views
             seconds = 0;
             minutes = 0;
             isTimerRunning = true;
+            int run = ++timerRun;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                // A timer that a later PlayTimer replaced stops here.
+                if (run != timerRun)
+                {
+                    return false;
+                }
                 seconds++;
                 // Pads single digits, so 7 is shown as "07".
                 if (seconds.ToString().Length == 1)

@@ -25,6 +25,7 @@ namespace BrileRen.Views
         private AudioRecorderService recorder;
         private AudioPlayer player;
         private bool isTimerRunning;
+        private int timerRun;
         private int seconds;
         private int minutes;
         private Queue<string> paths = new Queue<string>();
@@ -202,8 +203,14 @@ namespace BrileRen.Views
             seconds = 0;
             minutes = 0;
             isTimerRunning = true;
+            int run = ++timerRun;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                // A timer that a later PlayTimer replaced stops here.
+                if (run != timerRun)
+                {
+                    return false;
+                }
                 seconds++;
 
                 if (seconds.ToString().Length == 1)

@@ -24,6 +24,7 @@ namespace BrileRen.Views {
         AudioRecorderService recorder;
         AudioPlayer player;
         bool isTimerRunning = false;
+        int timerRun;
         int seconds = 0;
         int minutes = 0;
         public SendSMSCardPage() {
@@ -204,9 +205,8 @@ namespace BrileRen.Views {
             // instead of here.
             if(t.FilePathOne == null && t.FilePathTwo == null) {
 
-                // ProgressBar clamps to the 0 to 1 range, so 50 shows as a full bar rather than
-                // half.
-                progress.Progress = 50;
+                // ProgressBar takes the 0 to 1 range, so 0.5 shows half a bar.
+                progress.Progress = 0.5;
                 var ScardSMS = await ServiceWS.SendSMSCard(CardSend);
                 if(ScardSMS != null) {
                     t.FinalPage(ScardSMS.hash_id);
@@ -357,13 +357,13 @@ namespace BrileRen.Views {
             CrossFileUploader.Current.FileUploadProgress -= Current_FileUploadProgress;
         }
 
-        protected override void OnAppearing() {
+        protected override async void OnAppearing() {
             base.OnAppearing();
             // The shared CrossFileUploader reports to the page on screen only.
             CrossFileUploader.Current.FileUploadCompleted += Current_FileUploadCompleted;
             CrossFileUploader.Current.FileUploadError += Current_FileUploadError;
             CrossFileUploader.Current.FileUploadProgress += Current_FileUploadProgress;
-            Task.Delay(1000);
+            await Task.Delay(1000);
             OpenFrames();
         }
         /// <summary>
@@ -437,8 +437,12 @@ namespace BrileRen.Views {
             seconds = 0;
             minutes = 0;
             isTimerRunning = true;
+            int run = ++timerRun;
 
             Device.StartTimer(TimeSpan.FromSeconds(1), () => {
+                // A timer that a later PlayTimer replaced stops here.
+                if(run != timerRun)
+                    return false;
                 seconds++;
                 if(seconds.ToString().Length == 1)
                     lblSeconds.Text = "0" + seconds.ToString();

@@ -26,6 +26,7 @@ namespace BrileRen.Views
         bool isBusy = false;
 
         bool isTimerRunning;
+        int timerRun;
         int seconds;
         int minutes;
 
@@ -98,7 +99,7 @@ namespace BrileRen.Views
                 filei.Dispose();
 
                 if (recorder != null)
-                    recorder = null;
+                    InitRecorder();
 
 
                 TestemunhoImage.Source = filePath;
@@ -227,8 +228,14 @@ namespace BrileRen.Views
             seconds = 0;
             minutes = 0;
             isTimerRunning = true;
+            int run = ++timerRun;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                // A timer that a later PlayTimer replaced stops here.
+                if (run != timerRun)
+                {
+                    return false;
+                }
                 seconds++;
 
                 if (seconds.ToString().Length == 1)

@@ -8,6 +8,7 @@ using BrileRen.Host;
 using BrileRen.Server;
 using BrileRen.Views;
 using Forms.Headless;
+using Plugin.Media;
 using Xamarin.Forms;
 using Xunit;
 
@@ -71,6 +72,28 @@ namespace BrileRen.Tests
             Screen.Type(Screen.FindByName<Entry>("Password"), password);
             Screen.Tap(Screen.FindByName<Button>("Login"));
             HeadlessPlatform.WaitForPage<InicioPage>();
+        }
+
+        /// <summary>Lets the work a tap or an answered alert posted on the main loop run.</summary>
+        protected static void Settle()
+        {
+            for (int i = 0; i < 5; i++)
+                HeadlessPlatform.Invoke(() => { });
+        }
+
+        /// <summary>Taps while the camera and the gallery answer as when the user cancels.</summary>
+        protected static void TapCancellingCapture(Element button)
+        {
+            MediaImplementation.Cancel = true;
+            try
+            {
+                Screen.Tap(button);
+                Settle();
+            }
+            finally
+            {
+                MediaImplementation.Cancel = false;
+            }
         }
 
         /// <summary>The protocol the confirmation page shows.</summary>

@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
 using BrileRen.Database;
+using BrileRen.Models;
+using BrileRen.Services;
+using BrileRen.ViewModels;
 using BrileRen.Views;
 using Forms.Headless;
 using Xamarin.Forms;
@@ -61,23 +64,30 @@ namespace BrileRen.Tests
             Assert.Contains("Nenhum relato encontrado.", Screen.Texts());
             Assert.Null(Screen.Find<ListView>());
 
+            // The same user sends a report from another device while the empty list is open.
+            var other = new PostRelprev { subject = "Fumaça " + tag, place = "Hangar", report = "Fumaça no hangar.", event_date = "02/03/2026", event_time = "10:00" };
+            Assert.NotNull(ServiceWS.SendRelprev(ServiceWS.GetUrlBase() + "/relprevs.json", other, true).Result);
+            Search("Fumaça " + tag);
+            Assert.Contains("Fumaça " + tag, Screen.Texts());
+            Assert.DoesNotContain("Nenhum relato encontrado.", Screen.Texts());
+            Search("Incêndio " + tag);
+            Assert.Contains("Nenhum relato encontrado.", Screen.Texts());
+            Assert.Null(Screen.Find<ListView>());
+
             GoHome();
             SendByGallery("Vazamento " + tag);
             OpenConsult();
             Assert.Contains("Vazamento " + tag, Screen.Texts());
+            Assert.Contains("Fumaça " + tag, Screen.Texts());
             Assert.DoesNotContain("Busca " + tag, Screen.Texts());
             Assert.DoesNotContain("Nenhum relato encontrado.", Screen.Texts());
-
-            Search("Vazamento " + tag);
-            HeadlessPlatform.WaitUntil(() => Screen.Texts().Contains("Vazamento " + tag));
-            Search("Incêndio " + tag);
-            HeadlessPlatform.WaitUntil(() => !Screen.Texts().Contains("Vazamento " + tag));
         }
 
         static void Search(string words)
         {
             Screen.Type(Screen.Find<Entry>(e => e.Placeholder == "Digite palavras-chave"), words);
             Screen.Tap(Screen.FindByImage("icones_busca_relprev.png"));
+            HeadlessPlatform.WaitUntil(() => !((ListRpAnonymousPageViewModel)Screen.Page.BindingContext).IsLoading);
         }
 
         static void Comment(string text)

@@ -24,13 +24,6 @@ namespace BrileRen.Tests
             HeadlessPlatform.WaitUntil(() => !Root.IsPresented && ((NavigationPage)Root.Detail).CurrentPage.GetType() == page);
         }
 
-        // Lets the work an answered alert posted on the main loop run.
-        static void Settle()
-        {
-            for (int i = 0; i < 5; i++)
-                HeadlessPlatform.Invoke(() => { });
-        }
-
         static void Sign(string password)
         {
             Screen.Type(Field("Password"), password);

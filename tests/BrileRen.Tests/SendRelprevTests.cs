@@ -37,6 +37,8 @@ namespace BrileRen.Tests
         public void AnonymousReportWithTwoGalleryImagesIsStoredAndConfirmed()
         {
             OpenForm();
+            GoHome();
+            OpenForm();
             string subject = "Pneu " + Guid.NewGuid().ToString("N").Substring(0, 8);
             var yesterday = DateTime.Today.AddDays(-1);
             Fill(subject, "Pátio 2", "Pneu furado no pouso.");
@@ -47,6 +49,8 @@ namespace BrileRen.Tests
             Screen.Pick(Named<Picker>("ContractorPicker"), "Serra Verde Mineração");
             Screen.Type(Named<Entry>("PersonnelInvolved"), "Mecânico de pista");
 
+            // A video first: the gallery image replaces it.
+            Screen.Tap(Named<Button>("takeVideo"));
             Screen.Tap(Named<Button>("pickImage"));
             HeadlessPlatform.WaitUntil(() => Screen.Find<Button>(b => b.Text == "+") != null);
             var image = Named<Image>("TestemunhoImage");
@@ -55,12 +59,13 @@ namespace BrileRen.Tests
             HeadlessPlatform.WaitUntil(() => ((FileImageSource)image.Source).File != first);
             Screen.Tap("<");
             HeadlessPlatform.WaitUntil(() => ((FileImageSource)image.Source).File == first);
+            TapCancellingCapture(Named<Button>("takeVideo"));
 
             HeadlessPlatform.AnswerNextAlert(true);
             Send();
             string protocol = ShownProtocol();
             Assert.Equal(AppLang.lblRelprevNotice, HeadlessPlatform.LastAlert.Message);
-            Assert.Contains(protocol, new ConfigDataAccess().GetHashIds());
+            Assert.Equal(new[] { protocol }, new ConfigDataAccess().GetHashIds());
 
             var relprev = Report(protocol);
             Assert.Equal(subject, (string)relprev["subject"]);
@@ -73,7 +78,7 @@ namespace BrileRen.Tests
             Assert.Equal("SBME - Macaé", (string)relprev["configuration_base"]["name"]);
             Assert.Equal("Serra Verde Mineração", (string)relprev["configuration_contractor"]["name"]);
             Assert.Null(relprev["user"]);
-            Assert.Equal(2, relprev["attachments"].AsArray().Count(a => (bool)a["image_type"]));
+            Assert.Equal(new[] { true, true }, relprev["attachments"].AsArray().Select(a => (bool)a["image_type"]));
         }
 
         [Fact]

@@ -29,12 +29,15 @@ namespace BrileRen.Tests
         [Fact]
         public void GalleryTwoImagesOneRemovedSentAnonymously()
         {
-            Open("Galeria");
+            var page = Open("Galeria");
             HeadlessPlatform.WaitUntil(() => Shown() != null);
             var first = Shown();
             Screen.Tap("+");
             HeadlessPlatform.WaitUntil(() => Shown() != first);
             var second = Shown();
+            TapCancellingCapture(Screen.FindByText("+"));
+            Assert.Same(page, Screen.Page);
+            Assert.Equal(second, Shown());
             Screen.Tap("<");
             Assert.Equal(first, Shown());
             Screen.Tap(">");
@@ -62,7 +65,7 @@ namespace BrileRen.Tests
         }
 
         [Fact]
-        public void RefusedPermissionAudioCaptureAndMissingMedia()
+        public void RefusedPermissionCancelledPhotoAudioCaptureAndMissingMedia()
         {
             PermissionsImplementation.Refuse = true;
             try
@@ -75,6 +78,12 @@ namespace BrileRen.Tests
             {
                 PermissionsImplementation.Refuse = false;
             }
+            GoHome();
+
+            var photo = Open(AppLang.lblRelprevFoto);
+            HeadlessPlatform.WaitUntil(() => Shown() != null);
+            TapCancellingCapture(Screen.FindByText("+"));
+            Assert.Same(photo, Screen.Page);
             GoHome();
 
             var page = Open("Áudio");

@@ -40,6 +40,15 @@ namespace BrileRen.Tests
             Assert.IsType<SendTestimonyPage>(Screen.Page);
             Assert.DoesNotContain(tag, Api("configuration/testimonies.json").ToJsonString());
 
+            // A recording after a photo, then the photo again.
+            Screen.Tap(Screen.FindByImage("icone_fotografia.png"));
+            HeadlessPlatform.WaitUntil(() => Screen.FindByName<Frame>("FrameImage").IsVisible);
+            Screen.Tap(Screen.FindByName<Button>("takeAudio"));
+            Screen.Tap(AppLang.lblRecord);
+            var stop = Screen.FindByName<Button>("bntStop");
+            HeadlessPlatform.WaitUntil(() => stop.IsEnabled);
+            Screen.Tap(stop);
+            HeadlessPlatform.WaitUntil(() => Screen.FindByName<Button>("bntPlay").IsEnabled);
             Screen.Tap(Screen.FindByImage("icone_fotografia.png"));
             HeadlessPlatform.WaitUntil(() => Screen.FindByName<Frame>("FrameImage").IsVisible);
             Screen.Tap(upload);
