@@ -96,6 +96,18 @@ namespace BrileRen.Tests
             }
         }
 
+        /// <summary>Records on the page's audio frame and stops; returns its play button, enabled.</summary>
+        protected static Button RecordAndStop()
+        {
+            Screen.Tap("Gravar");
+            var stop = Screen.FindByName<Button>("bntStop");
+            HeadlessPlatform.WaitUntil(() => stop.IsEnabled);
+            Screen.Tap(stop);
+            var play = Screen.FindByName<Button>("bntPlay");
+            HeadlessPlatform.WaitUntil(() => play.IsEnabled && !stop.IsEnabled);
+            return play;
+        }
+
         /// <summary>The protocol the confirmation page shows.</summary>
         protected static string ShownProtocol()
         {

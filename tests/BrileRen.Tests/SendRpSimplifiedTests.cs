@@ -95,12 +95,7 @@ namespace BrileRen.Tests
             Assert.Empty(new ConfigDataAccess().GetHashIds());
             Assert.Same(page, Screen.Page);
 
-            Screen.Tap("Gravar");
-            var stop = Screen.FindByName<Button>("bntStop");
-            HeadlessPlatform.WaitUntil(() => stop.IsEnabled);
-            Screen.Tap(stop);
-            var play = Screen.FindByName<Button>("bntPlay");
-            HeadlessPlatform.WaitUntil(() => play.IsEnabled && !stop.IsEnabled);
+            var play = RecordAndStop();
             var file = HeadlessPlatform.Invoke(() => vm.Paths.Single());
             Assert.Equal(file, vm.FilePath);
             Assert.Equal("RIFF", Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 4));

@@ -44,11 +44,7 @@ namespace BrileRen.Tests
             Screen.Tap(Screen.FindByImage("icone_fotografia.png"));
             HeadlessPlatform.WaitUntil(() => Screen.FindByName<Frame>("FrameImage").IsVisible);
             Screen.Tap(Screen.FindByName<Button>("takeAudio"));
-            Screen.Tap(AppLang.lblRecord);
-            var stop = Screen.FindByName<Button>("bntStop");
-            HeadlessPlatform.WaitUntil(() => stop.IsEnabled);
-            Screen.Tap(stop);
-            HeadlessPlatform.WaitUntil(() => Screen.FindByName<Button>("bntPlay").IsEnabled);
+            RecordAndStop();
             Screen.Tap(Screen.FindByImage("icone_fotografia.png"));
             HeadlessPlatform.WaitUntil(() => Screen.FindByName<Frame>("FrameImage").IsVisible);
             Screen.Tap(upload);
