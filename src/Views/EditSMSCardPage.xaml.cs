@@ -22,7 +22,7 @@ namespace BrileRen.Views
     public partial class EditSMSCardPage : ContentPage
     {
         //Global Variables
-        EditSMSCardPageViewModel t;
+        EditSMSCardPageViewModel viewModel;
         PermissionsService _permissionsService = new PermissionsService();
         
         AudioRecorderService recorder;
@@ -37,7 +37,7 @@ namespace BrileRen.Views
             InitializeComponent();
             // The view model comes from the BindingContext set by InitializeComponent, so this
             // must follow it.
-            t = (EditSMSCardPageViewModel)BindingContext;
+            viewModel = (EditSMSCardPageViewModel)BindingContext;
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeVariables();
         }
@@ -69,7 +69,7 @@ namespace BrileRen.Views
                     return;
 
                 // FilePath takes the app copy while the player is given the album copy.
-                t.FilePath = file.Path;
+                viewModel.FilePath = file.Path;
                 OpenVideoFrame(file.AlbumPath);
 
                 // The MediaFile is disposed only after its paths have been read.
@@ -121,34 +121,34 @@ namespace BrileRen.Views
             {
                 // Pages 0 and 1 carry an evidence file: the frames are cleared, the page's stored
                 // file is restored into the view model, then redrawn.
-                t.SetCurrentPage(0);
+                viewModel.SetCurrentPage(0);
                 ClearFrames();
-                t.RecoverFile();
+                viewModel.RecoverFile();
                 OpenFrames();
             };
 
             Page1.Clicked += (object sender, EventArgs args) =>
             {
-                t.SetCurrentPage(1);
+                viewModel.SetCurrentPage(1);
                 ClearFrames();
-                t.RecoverFile();
+                viewModel.RecoverFile();
                 OpenFrames();
             };
 
             // Pages 2 to 4 have no evidence file, so the frames are only cleared.
             Page2.Clicked += (object sender, EventArgs args) =>
             {
-                t.SetCurrentPage(2);
+                viewModel.SetCurrentPage(2);
                 ClearFrames();
             };
             Page3.Clicked += (object sender, EventArgs args) =>
             {
-                t.SetCurrentPage(3);
+                viewModel.SetCurrentPage(3);
                 ClearFrames();
             };
             Page4.Clicked += (object sender, EventArgs args) =>
             {
-                t.SetCurrentPage(4);
+                viewModel.SetCurrentPage(4);
                 ClearFrames();
             };
             //Uploading File Sync
@@ -166,7 +166,7 @@ namespace BrileRen.Views
 
         private void Current_FileUploadError(object sender, FileUploadResponse e)
         {
-            t.Loading = false;
+            viewModel.Loading = false;
             Device.BeginInvokeOnMainThread(() =>
             {
                 DialogService.MostrarMensagem(AppLang.Alert, AppLang.SmsUploadFailed);
@@ -180,12 +180,12 @@ namespace BrileRen.Views
         {
             // Upload events fire off the main thread; Loading is set here directly and only the UI
             // work is marshalled below.
-            t.Loading = false;
+            viewModel.Loading = false;
             Device.BeginInvokeOnMainThread(() =>
             {
                 // The response body is parsed as an SmsCard and its hash_id opens the final page.
                 SmsCard card = JsonConvert.DeserializeObject<SmsCard>(e.Message);
-                t.FinalPage(card.hash_id);
+                viewModel.FinalPage(card.hash_id);
 
                 progress.IsVisible = false;
                 progress.Progress = 0;
@@ -196,19 +196,19 @@ namespace BrileRen.Views
         {
             // Loading guards against a second send while one is in flight; it is cleared at the
             // end of this method and again by the upload events.
-            if (t.Loading)
+            if (viewModel.Loading)
                 return;
 
-            t.Loading = true;
+            viewModel.Loading = true;
             await Task.Delay(1000);
-            SmsCard card = t.BuildSmsCard();
+            SmsCard card = viewModel.BuildSmsCard();
             // SaveFile runs after BuildSmsCard so the current page's file is stored before
             // FilePathOne and FilePathTwo are read below.
-            t.SaveFile();
+            viewModel.SaveFile();
 
             // With no attached file the card is saved directly and the final page opens only on a
             // non-null result; a null result leaves the user on the page.
-            if (t.FilePathOne == null && t.FilePathTwo == null)
+            if (viewModel.FilePathOne == null && viewModel.FilePathTwo == null)
             {
                 // Progress is a 0 to 1 fraction, so 0.5 shows a half bar.
                 progress.Progress = 0.5;
@@ -216,7 +216,7 @@ namespace BrileRen.Views
                 SmsCard resultado = await ServiceWS.EditSMSCard(card);
                 if (resultado != null)
                 {
-                    t.FinalPage(resultado.hash_id);
+                    viewModel.FinalPage(resultado.hash_id);
                 }
             }
             else
@@ -233,21 +233,21 @@ namespace BrileRen.Views
 
 
 
-            t.Loading = false;
+            viewModel.Loading = false;
         }
 
         FilePathItem[] GetListFiles()
         {
             List<FilePathItem> files = new List<FilePathItem>();
 
-            if (t.FilePathOne != null)
+            if (viewModel.FilePathOne != null)
             {
-                files.Add(new FilePathItem("observation_file", t.FilePathOne));
+                files.Add(new FilePathItem("observation_file", viewModel.FilePathOne));
             }
 
-            if (t.FilePathTwo != null)
+            if (viewModel.FilePathTwo != null)
             {
-                files.Add(new FilePathItem("recommendation_file", t.FilePathTwo));
+                files.Add(new FilePathItem("recommendation_file", viewModel.FilePathTwo));
             }
 
             return files.ToArray();
@@ -317,17 +317,17 @@ namespace BrileRen.Views
 
         void PreviusPage(object sender, EventArgs e)
         {
-            t.PreviousPage();
+            viewModel.PreviousPage();
             ClearFrames();
-            t.RecoverFile();
+            viewModel.RecoverFile();
             OpenFrames();
         }
 
         void NextPage(object sender, EventArgs e)
         {
-            t.NextPage();
+            viewModel.NextPage();
             ClearFrames();
-            t.RecoverFile();
+            viewModel.RecoverFile();
             OpenFrames();
         }
 
@@ -347,11 +347,11 @@ namespace BrileRen.Views
             this.bntRecord.IsEnabled = true;
             this.bntRecord.BackgroundColor = Color.FromHex("#6f94dc");
 
-            t.FilePath = string.Empty;
-            videoPlayer.Source = new FormsVideoLibrary.FileVideoSource { File = t.FilePath };
+            viewModel.FilePath = string.Empty;
+            videoPlayer.Source = new FormsVideoLibrary.FileVideoSource { File = viewModel.FilePath };
             // A fresh recorder drops any recording state from the previous file.
             InitRecorder();
-            TestemunhoImage.Source = t.FilePath;
+            TestemunhoImage.Source = viewModel.FilePath;
         }
 
         protected override void OnDisappearing()
@@ -377,28 +377,28 @@ namespace BrileRen.Views
         {
             // Flags are checked one by one, but TrueFalseImagem keeps at most one set, so only one
             // frame opens.
-            if (t.IsAudio)
+            if (viewModel.IsAudio)
             {
-                OpenAudioFrame(t.FilePath);
+                OpenAudioFrame(viewModel.FilePath);
             }
 
-            if (t.IsVideo)
+            if (viewModel.IsVideo)
             {
-                OpenVideoFrame(t.FilePath);
+                OpenVideoFrame(viewModel.FilePath);
             }
 
-            if (t.IsImage)
+            if (viewModel.IsImage)
             {
-                OpenImageFrame(t.FilePath);
+                OpenImageFrame(viewModel.FilePath);
             }
         }
 
         //Frames
         void TrueFalseImagem(bool pImage, bool pAudio, bool pVideo)
         {
-            t.IsImage = pImage;
-            t.IsAudio = pAudio;
-            t.IsVideo = pVideo;
+            viewModel.IsImage = pImage;
+            viewModel.IsAudio = pAudio;
+            viewModel.IsVideo = pVideo;
         }
 
         void OpenImageFrame(string filePath)
@@ -406,14 +406,14 @@ namespace BrileRen.Views
             TrueFalseImagem(true, false, false);
             TestemunhoImage.Source = filePath;
             RemoveButton.IsVisible = true;
-            t.FilePath = filePath;
+            viewModel.FilePath = filePath;
         }
 
         void OpenVideoFrame(string filePath)
         {
             TrueFalseImagem(false, false, true);
 
-            t.IsVideo = true;
+            viewModel.IsVideo = true;
             videoPlayer.Source = new FormsVideoLibrary.FileVideoSource { File = filePath };
             RemoveButton.IsVisible = true;
             videoPlayer.Play();
@@ -426,7 +426,7 @@ namespace BrileRen.Views
 
             TrueFalseImagem(false, true, false);
             RemoveButton.IsVisible = true;
-            t.FilePath = filePath;
+            viewModel.FilePath = filePath;
             // A null path means a new recording is about to start, so the recorder buttons keep
             // their current state.
             if (filePath != null)
@@ -516,7 +516,7 @@ namespace BrileRen.Views
             try
             {
                 // If playback throws, the recorder is recreated and the timer is not started.
-                player.Play(t.FilePath);
+                player.Play(viewModel.FilePath);
                 PlayTimer();
             }
             catch
@@ -533,7 +533,7 @@ namespace BrileRen.Views
         {
             StopTimer();
             SetBtnAudio(true, false, true);
-            t.FilePath = filePath;
+            viewModel.FilePath = filePath;
         }
 
         /// <summary>

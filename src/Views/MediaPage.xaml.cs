@@ -7,12 +7,12 @@ namespace BrileRen.Views
 {
     public partial class MediaPage : ContentPage
     {
-        MediaPageViewModel t;
+        MediaPageViewModel viewModel;
         public MediaPage()
         {
             InitializeComponent();
 
-            t = (MediaPageViewModel)this.BindingContext;
+            viewModel = (MediaPageViewModel)this.BindingContext;
             NavigationPage.SetHasNavigationBar(this, false);
         }
 
@@ -22,9 +22,9 @@ namespace BrileRen.Views
             base.OnAppearing();
 
 
-            videoPlayer.Source = new FormsVideoLibrary.UriVideoSource { Uri = t.Url };
+            videoPlayer.Source = new FormsVideoLibrary.UriVideoSource { Uri = viewModel.Url };
             videoPlayer.Play();
-            Title = t.Title;
+            Title = viewModel.Title;
         }
 
         protected override void OnDisappearing()

@@ -20,7 +20,7 @@ namespace BrileRen.Views
 {
     public partial class SendRelprevPage : ContentPage
     {
-        SendRelprevPageViewModel t;
+        SendRelprevPageViewModel viewModel;
         List<string> Paths = new List<string>();
 
         bool HasInitialized;
@@ -38,7 +38,7 @@ namespace BrileRen.Views
         {
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
-            t = (SendRelprevPageViewModel)BindingContext;
+            viewModel = (SendRelprevPageViewModel)BindingContext;
             InitRecorder();
             player = new AudioPlayer();
             player.FinishedPlaying += FinishPlaying;
@@ -69,7 +69,7 @@ namespace BrileRen.Views
                 // A video replaces any earlier attachments, so Paths holds only the video.
                 Paths.Clear();
                 // OpenVideoFrame does not set FilePath, so it is set here first.
-                t.FilePath = file.Path;
+                viewModel.FilePath = file.Path;
                 OpenVideoFrame(file.AlbumPath);
                 Paths.Add(file.Path);
                 file.Dispose();
@@ -113,20 +113,20 @@ namespace BrileRen.Views
             Fantasma.Focus();
             Subject.Focus();
             await Task.Delay(10);
-            if (t.IsAudio)
+            if (viewModel.IsAudio)
             {
-                OpenAudioFrame(t.FilePath);
+                OpenAudioFrame(viewModel.FilePath);
             }
-            if (t.IsVideo)
+            if (viewModel.IsVideo)
             {
-                OpenVideoFrame(t.FilePath);
+                OpenVideoFrame(viewModel.FilePath);
             }
-            if (t.IsImage)
+            if (viewModel.IsImage)
             {
-                OpenImageFrame(t.FilePath);
+                OpenImageFrame(viewModel.FilePath);
             }
 
-            await t.InitializeVariablesAsync();
+            await viewModel.InitializeVariablesAsync();
 
             HasInitialized = true;
         }
@@ -165,7 +165,7 @@ namespace BrileRen.Views
                 Relprev relprev = JsonConvert.DeserializeObject<Relprev>(e.Message);
                 BrileRen.Database.ConfigDataAccess db = new Database.ConfigDataAccess();
                 db.GravarHash_Id(relprev.hash_id);
-                t.FinalPage(relprev);
+                viewModel.FinalPage(relprev);
                 progress.IsVisible = false;
                 progress.Progress = 0;
             });
@@ -194,7 +194,7 @@ namespace BrileRen.Views
                 return;
             }
             // An image replaces a recorded audio or a video, as they replace images.
-            if (!t.IsImage)
+            if (!viewModel.IsImage)
             {
                 Paths.Clear();
             }
@@ -222,7 +222,7 @@ namespace BrileRen.Views
                 return;
             }
             // An image replaces a recorded audio or a video, as they replace images.
-            if (!t.IsImage)
+            if (!viewModel.IsImage)
             {
                 Paths.Clear();
             }
@@ -310,17 +310,17 @@ namespace BrileRen.Views
             bntRecord.IsEnabled = true;
             bntRecord.BackgroundColor = Color.FromHex("#6f94dc");
             // With FilePath empty, a later send goes without a file.
-            t.FilePath = String.Empty;
+            viewModel.FilePath = String.Empty;
             Paths.Clear();
-            videoPlayer.Source = new FileVideoSource { File = t.FilePath };
+            videoPlayer.Source = new FileVideoSource { File = viewModel.FilePath };
             // A fresh recorder drops any state left from a previous recording.
             InitRecorder();
-            TestemunhoImage.Source = t.FilePath;
+            TestemunhoImage.Source = viewModel.FilePath;
         }
 
         async void FormValidation(object sender, EventArgs args)
         {
-            if (Subject.Text == null || Place.Text == null || Report.Text == null || t.AircraftSelecionado == null)
+            if (Subject.Text == null || Place.Text == null || Report.Text == null || viewModel.AircraftSelecionado == null)
             {
                 await DisplayAlert(AppLang.TitleRelprev, AppLang.lblFieldEmpty, "Ok");
                 return;
@@ -328,15 +328,15 @@ namespace BrileRen.Views
 
             // Free-text contractor is required only when the selected contractor's name is exactly
             // "Outro".
-            if (t.ContractorSelecionado != null && t.ContractorSelecionado.name == "Outro" && OtherContractor.Text == null)
+            if (viewModel.ContractorSelecionado != null && viewModel.ContractorSelecionado.name == "Outro" && OtherContractor.Text == null)
             {
                 await DisplayAlert(AppLang.TitleRelprev, AppLang.lblOtherContractorEmpty, "Ok");
                 return;
             }
 
-            if (t.DataSelecionada.Date == DateTime.Now.Date)
+            if (viewModel.DataSelecionada.Date == DateTime.Now.Date)
             {
-                if (!await DialogService.MostrarAlertaYesNotAsync(AppLang.lblWarning, t.DataSelecionada.Date.ToShortDateString() + " " + t.Horaselecionada.ToString(@"hh\:mm") + " " + AppLang.ConfirmDate))
+                if (!await DialogService.MostrarAlertaYesNotAsync(AppLang.lblWarning, viewModel.DataSelecionada.Date.ToShortDateString() + " " + viewModel.Horaselecionada.ToString(@"hh\:mm") + " " + AppLang.ConfirmDate))
                     return;
             }
             if (await DialogService.MostrarAlertaAsync(AppLang.TitleRelprev, AppLang.lblRelprevNotice))
@@ -353,7 +353,7 @@ namespace BrileRen.Views
         {
             // The report is sent under the user's name only when they are logged in and have not
             // asked to stay anonymous. This flag chooses both the endpoint and the headers.
-            bool identity = LoginService.UserIsLoggedIn() && t.NotIdentify == false;
+            bool identity = LoginService.UserIsLoggedIn() && viewModel.NotIdentify == false;
 
             // Blocks a second send while one is in flight. isBusy is reset by the upload handlers
             // or at the end of SendRelprevWithoutFile.
@@ -365,7 +365,7 @@ namespace BrileRen.Views
             progress.IsVisible = true;
             // An empty FilePath means nothing is attached, so the report goes as a plain post
             // instead of a multipart upload.
-            if (String.IsNullOrEmpty(t.FilePath))
+            if (String.IsNullOrEmpty(viewModel.FilePath))
             {
                 await SendRelprevWithoutFile(identity);
                 return;
@@ -394,7 +394,7 @@ namespace BrileRen.Views
             var relprev = await ServiceWS.SendRelprev(GetURL(identify), post, identify);
             if (relprev != null)
             {
-                t.FinalPage(relprev);
+                viewModel.FinalPage(relprev);
             }
             isBusy = false;
             progress.IsVisible = false;
@@ -440,9 +440,9 @@ namespace BrileRen.Views
                 personnel_involved = PersonnelInvolved.Text,
                 report = Report.Text,
                 name = Name.Text,
-                configuration_aircraft_id = GetAircraftId(t.AircraftSelecionado),
-                configuration_base_id = GetBaseId(t.BaseSelecionada),
-                configuration_contractor_id = GetContractorId(t.ContractorSelecionado),
+                configuration_aircraft_id = GetAircraftId(viewModel.AircraftSelecionado),
+                configuration_base_id = GetBaseId(viewModel.BaseSelecionada),
+                configuration_contractor_id = GetContractorId(viewModel.ContractorSelecionado),
                 other_contractor = OtherContractor.Text
             };
         }
@@ -488,9 +488,9 @@ namespace BrileRen.Views
 
         void TrueFalseImagem(bool pImage, bool pAudio, bool pVideo)
         {
-            t.IsImage = pImage;
-            t.IsAudio = pAudio;
-            t.IsVideo = pVideo;
+            viewModel.IsImage = pImage;
+            viewModel.IsAudio = pAudio;
+            viewModel.IsVideo = pVideo;
         }
 
         void OpenImageFrame(string filePath)
@@ -498,13 +498,13 @@ namespace BrileRen.Views
             TrueFalseImagem(true, false, false);
             TestemunhoImage.Source = filePath;
             RemoveButton.IsVisible = false;
-            t.FilePath = filePath;
+            viewModel.FilePath = filePath;
         }
 
         void OpenVideoFrame(string filePath)
         {
             TrueFalseImagem(false, false, true);
-            t.IsVideo = true;
+            viewModel.IsVideo = true;
             videoPlayer.Source = new FileVideoSource { File = filePath };
             RemoveButton.IsVisible = true;
             videoPlayer.Play();
@@ -516,7 +516,7 @@ namespace BrileRen.Views
             lblMinutes.Text = "00";
             TrueFalseImagem(false, true, false);
             RemoveButton.IsVisible = true;
-            t.FilePath = filePath;
+            viewModel.FilePath = filePath;
             // A null path means a new recording is about to start. The audio frame is shown, but
             // there is no file yet to register.
             if (filePath == null)
@@ -625,7 +625,7 @@ namespace BrileRen.Views
             try
             {
                 // Plays the current attachment path, which after a recording is the recorded file.
-                player.Play(t.FilePath);
+                player.Play(viewModel.FilePath);
                 PlayTimer();
             }
             catch
@@ -639,7 +639,7 @@ namespace BrileRen.Views
         {
             StopTimer();
             SetBtnAudio(true, false, true);
-            t.FilePath = filePath;
+            viewModel.FilePath = filePath;
             // A recording replaces any other attachments, so Paths holds only the audio file.
             Paths.Clear();
             Paths.Add(filePath);

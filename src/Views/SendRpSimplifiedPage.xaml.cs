@@ -18,7 +18,7 @@ namespace BrileRen.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SendRpSimplifiedPage : ContentPage
     {
-        private SendRpSimplifiedPageViewModel t;
+        private SendRpSimplifiedPageViewModel viewModel;
         private bool isBusy;
         private PermissionsService _permissionsService = new PermissionsService();
 
@@ -35,7 +35,7 @@ namespace BrileRen.Views
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
 
-            t = (SendRpSimplifiedPageViewModel)BindingContext;
+            viewModel = (SendRpSimplifiedPageViewModel)BindingContext;
 
             player = new AudioPlayer();
             player.FinishedPlaying += FinishPlaying;
@@ -87,7 +87,7 @@ namespace BrileRen.Views
             {
                 Relprev relprev = JsonConvert.DeserializeObject<Relprev>(e.Message);
                 new ConfigDataAccess().GravarHash_Id(relprev.hash_id);
-                t.FinalPage(relprev);
+                viewModel.FinalPage(relprev);
                 progress.IsVisible = false;
                 progress.Progress = 0;
             });
@@ -95,18 +95,18 @@ namespace BrileRen.Views
 
         void RemoveFile(object sender, EventArgs args)
         {
-            t.IsImage = false;
-            t.IsAudio = false;
-            t.IsVideo = false;
+            viewModel.IsImage = false;
+            viewModel.IsAudio = false;
+            viewModel.IsVideo = false;
             bntPlay.IsEnabled = false;
             bntPlay.BackgroundColor = Color.Silver;
             bntRecord.IsEnabled = true;
             bntRecord.BackgroundColor = Color.FromHex("#6f94dc");
-            t.FilePath = string.Empty;
+            viewModel.FilePath = string.Empty;
 
             InitRecorder();
 
-            TestemunhoImage.Source = t.FilePath;
+            TestemunhoImage.Source = viewModel.FilePath;
 
         }
 
@@ -115,7 +115,7 @@ namespace BrileRen.Views
             Upload.IsEnabled = false;
             if (await DialogService.MostrarAlertaAsync(AppLang.lblWarning, AppLang.lblRelprevNotice))
             {
-                if (string.IsNullOrEmpty(t.FilePath))
+                if (string.IsNullOrEmpty(viewModel.FilePath))
                 {
                     await DisplayAlert(AppLang.TitleRelprev, AppLang.lblWithoutMedia, "Ok");
                 }
@@ -144,7 +144,7 @@ namespace BrileRen.Views
 
             progress.IsVisible = true;
 
-            await SendRelprev(LoginService.UserIsLoggedIn() && !t.NotIdentify);                
+            await SendRelprev(LoginService.UserIsLoggedIn() && !viewModel.NotIdentify);                
         }
 
         private async System.Threading.Tasks.Task SendRelprev(bool identify)
@@ -167,7 +167,7 @@ namespace BrileRen.Views
         
             int cont = 0;
 
-            foreach (var path in t.Paths)
+            foreach (var path in viewModel.Paths)
             {
                 FilePathItems.Add(new FilePathItem("files[" + cont + "]", path));
                 cont++;
@@ -286,7 +286,7 @@ namespace BrileRen.Views
         {
             try
             {
-                player.Play(t.FilePath);
+                player.Play(viewModel.FilePath);
                 PlayTimer();
             }
             catch
@@ -297,7 +297,7 @@ namespace BrileRen.Views
 
         private void StopRecording(string filePath)
         {
-            t.Paths.Clear();
+            viewModel.Paths.Clear();
 
             StopTimer();
             bntRecord.IsEnabled = true;
@@ -308,8 +308,8 @@ namespace BrileRen.Views
             bntRecord.BackgroundColor = Color.Silver;
             bntStop.BackgroundColor = Color.Silver;
 
-            t.FilePath = filePath;
-            t.Paths.Add(filePath);
+            viewModel.FilePath = filePath;
+            viewModel.Paths.Add(filePath);
         }
 
         private void FinishPlaying(object sender, EventArgs e)

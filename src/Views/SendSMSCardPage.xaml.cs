@@ -18,7 +18,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BrileRen.Views {
     public partial class SendSMSCardPage : ContentPage {
-        SendSMSCardPageViewModel t;
+        SendSMSCardPageViewModel viewModel;
         private PermissionsService _permissionsService = new PermissionsService();
         private Queue<string> paths = new Queue<string>();
         AudioRecorderService recorder;
@@ -29,7 +29,7 @@ namespace BrileRen.Views {
         int minutes = 0;
         public SendSMSCardPage() {
             InitializeComponent();
-            t = (SendSMSCardPageViewModel)BindingContext;
+            viewModel = (SendSMSCardPageViewModel)BindingContext;
 
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeVariables();
@@ -61,7 +61,7 @@ namespace BrileRen.Views {
                 var video = await videoTask;
                 if(video == null)
                     return;
-                t.FilePath = video.Path;
+                viewModel.FilePath = video.Path;
 
                 OpenVideoFrame(video.AlbumPath);
                 video.Dispose();
@@ -110,27 +110,27 @@ namespace BrileRen.Views {
             // Steps 0 and 1 hold attachments, so the stored file is recovered and its frame
             // reopened; steps 2 to 4 only clear the frames.
             Page0.Clicked += (sender, args) => {
-                t.SetCurrentPage(0);
+                viewModel.SetCurrentPage(0);
                 ClearFrames();
-                t.RecoverFile();
+                viewModel.RecoverFile();
                 OpenFrames();
             };
             Page1.Clicked += (sender, args) => {
-                t.SetCurrentPage(1);
+                viewModel.SetCurrentPage(1);
                 ClearFrames();
-                t.RecoverFile();
+                viewModel.RecoverFile();
                 OpenFrames();
             };
             Page2.Clicked += (sender, args) => {
-                t.SetCurrentPage(2);
+                viewModel.SetCurrentPage(2);
                 ClearFrames();
             };
             Page3.Clicked += (sender, args) => {
-                t.SetCurrentPage(3);
+                viewModel.SetCurrentPage(3);
                 ClearFrames();
             };
             Page4.Clicked += (sender, args) => {
-                t.SetCurrentPage(4);
+                viewModel.SetCurrentPage(4);
                 ClearFrames();
             };
             #endregion
@@ -149,7 +149,7 @@ namespace BrileRen.Views {
         private void Current_FileUploadError(object sender, Plugin.FileUploader.Abstractions.FileUploadResponse e) {
             // Loading is cleared here as well as in SendSmsCard, because the upload events can
             // arrive after SendSmsCard has already reset it when UploadFileAsync returns.
-            t.Loading = false;
+            viewModel.Loading = false;
             Device.BeginInvokeOnMainThread(() => {
                 DialogService.MostrarMensagem(AppLang.Alert, AppLang.SmsUploadFailed);
                 progress.IsVisible = false;
@@ -158,13 +158,13 @@ namespace BrileRen.Views {
         }
 
         private void Current_FileUploadCompleted(object sender, Plugin.FileUploader.Abstractions.FileUploadResponse e) {
-            t.Loading = false;
+            viewModel.Loading = false;
             Device.BeginInvokeOnMainThread(() => {
                 // The server reply for a multipart upload is the created card as JSON; its hash_id
                 // opens the confirmation step, the same as the plain post path.
                 var smsCardr = JsonConvert.DeserializeObject<SmsCard>(e.Message);
 
-                t.FinalPage(smsCardr.hash_id);
+                viewModel.FinalPage(smsCardr.hash_id);
                 progress.IsVisible = false;
                 progress.Progress = 0;
             });
@@ -174,11 +174,11 @@ namespace BrileRen.Views {
         /// at the end on every branch.
         /// </summary>
         private async void SendSmsCard(object sender, EventArgs e) {
-            if(t.Loading)
+            if(viewModel.Loading)
                 return;
-            t.Loading = true;
+            viewModel.Loading = true;
 
-            var CardSend = t.BuildSmsCard();
+            var CardSend = viewModel.BuildSmsCard();
             // Unit is checked before place, so when both are missing only the unit message shows;
             // either way the user is sent to step 4, where these fields are filled in.
             if(CardSend.configuration_unit_id == null) {
@@ -190,7 +190,7 @@ namespace BrileRen.Views {
             } else {
                 await SendPost(CardSend);
             }
-            t.Loading = false;
+            viewModel.Loading = false;
         }
         private async Task SendPost(SmsCard CardSend) {
 
@@ -198,18 +198,18 @@ namespace BrileRen.Views {
             // SaveFile runs before the FilePathOne and FilePathTwo checks, so the attachment on
             // the current step is stored before choosing between a plain post and a multipart
             // upload.
-            t.SaveFile();
+            viewModel.SaveFile();
 
             // With no attachment the card goes as a normal request; otherwise it goes as multipart
             // form data through the file uploader, and the result arrives in the upload events
             // instead of here.
-            if(t.FilePathOne == null && t.FilePathTwo == null) {
+            if(viewModel.FilePathOne == null && viewModel.FilePathTwo == null) {
 
                 // ProgressBar takes the 0 to 1 range, so 0.5 shows half a bar.
                 progress.Progress = 0.5;
                 var ScardSMS = await ServiceWS.SendSMSCard(CardSend);
                 if(ScardSMS != null) {
-                    t.FinalPage(ScardSMS.hash_id);
+                    viewModel.FinalPage(ScardSMS.hash_id);
                 }
             } else {
                 await CrossFileUploader.Current.UploadFileAsync(ServiceWS.GetUrlBase() + "/sms_cards", GetListFiles(), "Tag 1", ServiceWS.GetHeaders(false), BuildPostCard(CardSend));
@@ -221,10 +221,10 @@ namespace BrileRen.Views {
         /// </summary>
         private FilePathItem[] GetListFiles() {
             List<FilePathItem> item = new List<FilePathItem>();
-            if(t.FilePathOne != null)
-                item.Add(new FilePathItem("observation_file", t.FilePathOne));
-            if(t.FilePathTwo != null)
-                item.Add(new FilePathItem("recommendation_file", t.FilePathTwo));
+            if(viewModel.FilePathOne != null)
+                item.Add(new FilePathItem("observation_file", viewModel.FilePathOne));
+            if(viewModel.FilePathTwo != null)
+                item.Add(new FilePathItem("recommendation_file", viewModel.FilePathTwo));
 
             return item.ToArray();
         }
@@ -302,23 +302,23 @@ namespace BrileRen.Views {
         /// after reloading the frames.
         /// </summary>
         void SetPage(int page) {
-            t.CurrentPage = page;
+            viewModel.CurrentPage = page;
             ClearFrames();
-            t.RecoverFile();
+            viewModel.RecoverFile();
             OpenFrames();
-            t.IsOneOrTwo();
+            viewModel.IsOneOrTwo();
         }
         void PreviusPage(object sender, EventArgs e) {
-            t.PreviousPage();
+            viewModel.PreviousPage();
             ClearFrames();
-            t.RecoverFile();
+            viewModel.RecoverFile();
             OpenFrames();
 
         }
         void NextPage(object sender, EventArgs e) {
-            t.NextPage();
+            viewModel.NextPage();
             ClearFrames();
-            t.RecoverFile();
+            viewModel.RecoverFile();
             OpenFrames();
         }
         #endregion
@@ -340,12 +340,12 @@ namespace BrileRen.Views {
             bntRecord.BackgroundColor = Color.FromHex("#6f94dc");
             // The video source and the image source below are both set from this empty path, which
             // clears whatever was showing.
-            t.FilePath = string.Empty;
+            viewModel.FilePath = string.Empty;
             videoPlayer.Source = new FileVideoSource {
-                File = t.FilePath
+                File = viewModel.FilePath
             };
             InitRecorder();
-            TestemunhoImage.Source = t.FilePath;
+            TestemunhoImage.Source = viewModel.FilePath;
         }
 
         #region Carregamento dos frames de imagem, video e audio
@@ -371,30 +371,30 @@ namespace BrileRen.Views {
         /// turn with the same path.
         /// </summary>
         void OpenFrames() {
-            if(t.IsAudio)
-                OpenAudioFrame(t.FilePath);
-            if(t.IsVideo)
-                OpenVideoFrame(t.FilePath);
-            if(t.IsImage)
-                OpenImageFrame(t.FilePath);
+            if(viewModel.IsAudio)
+                OpenAudioFrame(viewModel.FilePath);
+            if(viewModel.IsVideo)
+                OpenVideoFrame(viewModel.FilePath);
+            if(viewModel.IsImage)
+                OpenImageFrame(viewModel.FilePath);
         }
         void TrueFalseImagem(bool pImage, bool pAudio, bool pVideo) {
-            t.IsImage = pImage;
-            t.IsAudio = pAudio;
-            t.IsVideo = pVideo;
+            viewModel.IsImage = pImage;
+            viewModel.IsAudio = pAudio;
+            viewModel.IsVideo = pVideo;
         }
 
         void OpenImageFrame(string filePath) {
             TrueFalseImagem(true, false, false);
             TestemunhoImage.Source = filePath;
             RemoveButton.IsVisible = true;
-            t.FilePath = filePath;
+            viewModel.FilePath = filePath;
         }
         void OpenVideoFrame(string filePath) {
-            // Not calling t.FilePath here; the video handler sets FilePath from video.Path before
+            // Not calling viewModel.FilePath here; the video handler sets FilePath from video.Path before
             // this call, while the frame plays AlbumPath.
             TrueFalseImagem(false, false, true);
-            t.IsVideo = true;
+            viewModel.IsVideo = true;
             videoPlayer.Source = new FileVideoSource {
                 File = filePath
             };
@@ -411,7 +411,7 @@ namespace BrileRen.Views {
             lblMinutes.Text = "00";
             TrueFalseImagem(false, true, false);
             RemoveButton.IsVisible = true;
-            t.FilePath = filePath;
+            viewModel.FilePath = filePath;
 
             if(filePath == null)
                 return;
@@ -503,7 +503,7 @@ namespace BrileRen.Views {
         /// </summary>
         void PlayClicked(object sender, EventArgs e) {
             try {
-                player.Play(t.FilePath);
+                player.Play(viewModel.FilePath);
                 PlayTimer();
             } catch {
                 InitRecorder();
@@ -513,7 +513,7 @@ namespace BrileRen.Views {
         void StopRecording(string filePath) {
             StopTimer();
             SetBtnAudio(true, false, true);
-            t.FilePath = filePath;
+            viewModel.FilePath = filePath;
         }
 
         /// <summary>

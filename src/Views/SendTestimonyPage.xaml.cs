@@ -33,11 +33,11 @@ namespace BrileRen.Views
         Queue<string> paths = new Queue<string>();
         private string filePath = string.Empty;
 
-        SendTestimonyPageViewModel t;
+        SendTestimonyPageViewModel viewModel;
         public SendTestimonyPage()
         {
             InitializeComponent();
-            t = (SendTestimonyPageViewModel)BindingContext;
+            viewModel = (SendTestimonyPageViewModel)BindingContext;
 
             InitRecorder();
             NavigationPage.SetHasNavigationBar(this, false);
@@ -150,7 +150,7 @@ namespace BrileRen.Views
             isBusy = false;
             Device.BeginInvokeOnMainThread(() =>
             {
-                t.FinalPage();
+                viewModel.FinalPage();
                 this.progress.IsVisible = false;
                 this.progress.Progress = 0;
             });
@@ -198,7 +198,7 @@ namespace BrileRen.Views
             isBusy = true;
 
             progress.IsVisible = true;
-            SendTestimony(LoginService.UserIsLoggedIn() && !t.NotIdentify, filePath);
+            SendTestimony(LoginService.UserIsLoggedIn() && !viewModel.NotIdentify, filePath);
         }
 
         private async void SendTestimony(bool identify, string file)

@@ -11,15 +11,15 @@ namespace BrileRen.Views
 {
 	public partial class ShowRelprevPage : ContentPage
 	{
-		ShowRelprevPageViewModel t;
+		ShowRelprevPageViewModel viewModel;
 
 		public ShowRelprevPage()
 		{
 			InitializeComponent();
 
 			// BindingContext is expected to be set by the XAML during InitializeComponent; this
-			// cast must come after it, or t stays null and OnAppearing throws.
-			t = (ShowRelprevPageViewModel)BindingContext;
+			// cast must come after it, or viewModel stays null and OnAppearing throws.
+			viewModel = (ShowRelprevPageViewModel)BindingContext;
 
 			NavigationPage.SetHasNavigationBar(this, false);
 			
@@ -28,10 +28,10 @@ namespace BrileRen.Views
 		{
 			
 
-			AttachmentsList.HeightRequest = t.AttachHeight;
-			FrameAttachments.IsVisible = t.Relprev.attachments.Count > 0;
+			AttachmentsList.HeightRequest = viewModel.AttachHeight;
+			FrameAttachments.IsVisible = viewModel.Relprev.attachments.Count > 0;
 
-            FGridComentario(t.Relprev.comments);
+            FGridComentario(viewModel.Relprev.comments);
         }
 
         private void ComentarRelprev(object sender, EventArgs e)
@@ -39,10 +39,10 @@ namespace BrileRen.Views
 
 			// IsLoading guards against a second tap while a send is in progress, and it is cleared
 			// on both paths.
-			if (t.IsLoading == true)
+			if (viewModel.IsLoading == true)
 				return;
 
-			t.IsLoading = true;
+			viewModel.IsLoading = true;
 
 			if (Comment == null || string.IsNullOrEmpty(Comment.Text))
 			{
@@ -52,16 +52,16 @@ namespace BrileRen.Views
 			{
 				// The server returns the whole updated report, which replaces the current one
 				// before the slots are redrawn.
-				t.Relprev = ServiceWS.EnviarComemnts(Comment.Text, t.Relprev.hash_id, LoginService.UserIsLoggedIn());
+				viewModel.Relprev = ServiceWS.EnviarComemnts(Comment.Text, viewModel.Relprev.hash_id, LoginService.UserIsLoggedIn());
 
-				FGridComentario(t.Relprev.comments);
+				FGridComentario(viewModel.Relprev.comments);
 
 				DialogService.MostrarMensagem(AppLang.Alert, AppLang.SendCommentSuccessfully);
 				Comment.Text = "";
 
 			}
 
-            t.IsLoading = false;
+            viewModel.IsLoading = false;
 
         }
 
