@@ -212,8 +212,7 @@ namespace BrileRen.Services
                 var conteudo = await resposta.Content.ReadAsStringAsync();
                 if (conteudo.Length > 1)
                 {
-                    List<Bases> _bases = JsonConvert.DeserializeObject<List<Bases>>(conteudo);
-                    return _bases;
+                    return JsonConvert.DeserializeObject<List<Bases>>(conteudo);
                 }
                 else
                     return null;
@@ -243,8 +242,7 @@ namespace BrileRen.Services
                 var conteudo = await resposta.Content.ReadAsStringAsync();
                 if (conteudo.Length > 2)
                 {
-                    List<Aircrafts> _aircrafs = JsonConvert.DeserializeObject<List<Aircrafts>>(conteudo);
-                    return _aircrafs;
+                    return JsonConvert.DeserializeObject<List<Aircrafts>>(conteudo);
                 }
                 else
                     return null;
@@ -273,8 +271,7 @@ namespace BrileRen.Services
                 var conteudo = await resposta.Content.ReadAsStringAsync();
                 if (conteudo.Length > 1)
                 {
-                    List<Operator> _operators = JsonConvert.DeserializeObject<List<Operator>>(conteudo);
-                    return _operators;
+                    return JsonConvert.DeserializeObject<List<Operator>>(conteudo);
                 }
                 else
                     return null;
@@ -304,8 +301,7 @@ namespace BrileRen.Services
                 var conteudo = await resposta.Content.ReadAsStringAsync();
                 if (conteudo.Length > 1)
                 {
-                    List<Contractor> _contractors = JsonConvert.DeserializeObject<List<Contractor>>(conteudo);
-                    return _contractors;
+                    return JsonConvert.DeserializeObject<List<Contractor>>(conteudo);
                 }
                 else
                     return null;
@@ -335,8 +331,7 @@ namespace BrileRen.Services
                 var conteudo = resposta.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 if (conteudo.Length > 2)
                 {
-                    List<Unit> _units = JsonConvert.DeserializeObject<List<Unit>>(conteudo);
-                    return _units;
+                    return JsonConvert.DeserializeObject<List<Unit>>(conteudo);
                 }
                 else
                     return null;
@@ -354,8 +349,7 @@ namespace BrileRen.Services
                 var conteudo = resposta.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 if (conteudo.Length > 2)
                 {
-                    ObservableCollection<Relprev> _relprevs = JsonConvert.DeserializeObject<ObservableCollection<Relprev>>(conteudo);
-                    return _relprevs;
+                    return JsonConvert.DeserializeObject<ObservableCollection<Relprev>>(conteudo);
                 }
                 else
                     return null;
@@ -378,8 +372,7 @@ namespace BrileRen.Services
                 var conteudo = await resposta.Content.ReadAsStringAsync();
                 if (conteudo.Length > 2)
                 {
-                    ObservableCollection<Relprev> _relprevs = JsonConvert.DeserializeObject<ObservableCollection<Relprev>>(conteudo);
-                    return _relprevs;
+                    return JsonConvert.DeserializeObject<ObservableCollection<Relprev>>(conteudo);
                 }
                 else
                     return null;
@@ -396,8 +389,7 @@ namespace BrileRen.Services
             try
             {
                 string conteudo = Ferramentas.PostHeaderAnonymous(URL, JSon);
-                ObservableCollection<Relprev> _relprevs = JsonConvert.DeserializeObject<ObservableCollection<Relprev>>(conteudo);
-                return _relprevs;
+                return JsonConvert.DeserializeObject<ObservableCollection<Relprev>>(conteudo);
             }
             catch
             {
@@ -421,8 +413,7 @@ namespace BrileRen.Services
             }
             try
             {
-                Relprev _relprev = JsonConvert.DeserializeObject<Relprev>(conteudo);
-                return _relprev;
+                return JsonConvert.DeserializeObject<Relprev>(conteudo);
             }
             catch
             {
@@ -448,8 +439,7 @@ namespace BrileRen.Services
                 return null;
             try
             {
-                SmsCardEdit sms_editable = JsonConvert.DeserializeObject<SmsCardEdit>(resposta.Content.ReadAsStringAsync().GetAwaiter().GetResult());
-                return sms_editable;
+                return JsonConvert.DeserializeObject<SmsCardEdit>(resposta.Content.ReadAsStringAsync().GetAwaiter().GetResult());
             }
             catch
             {
@@ -478,8 +468,7 @@ namespace BrileRen.Services
                 var conteudo = resposta.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                 if (conteudo.Length > 0)
                 {
-                    List<Testimony> _testimonies = JsonConvert.DeserializeObject<List<Testimony>>(conteudo);
-                    return _testimonies;
+                    return JsonConvert.DeserializeObject<List<Testimony>>(conteudo);
                 }
                 else
                     return null;
@@ -504,8 +493,7 @@ namespace BrileRen.Services
                 Resposta = Ferramentas.PostHeaderAnonymous(URL, JSon);
             if (Resposta.Length > 0)
             {
-                Relprev R = JsonConvert.DeserializeObject<Relprev>(Resposta);
-                return R;
+                return JsonConvert.DeserializeObject<Relprev>(Resposta);
             }
             else
                 return null;
