@@ -715,8 +715,7 @@ namespace BrileRen.ViewModels
         {
             try
             {
-                int id = unit.id;
-                return id.ToString();
+                return unit.id.ToString();
             }
             catch
             {

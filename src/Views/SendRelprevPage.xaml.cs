@@ -412,7 +412,7 @@ namespace BrileRen.Views
         Dictionary<string, string> GetPostRelprev()
         {
             var relprev = BuildPostRelprev();
-            Dictionary<string, string> params2 = new Dictionary<string, string>
+            Dictionary<string, string> parameters = new Dictionary<string, string>
             {   
                 { "subject", relprev.subject },
                 { "place", relprev.place },
@@ -426,7 +426,7 @@ namespace BrileRen.Views
                 { "configuration_contractor_id", relprev.configuration_contractor_id },
                 { "other_contractor", relprev.other_contractor }
             };
-            return params2;
+            return parameters;
         }
 
         PostRelprev BuildPostRelprev()
@@ -462,11 +462,11 @@ namespace BrileRen.Views
             }
         }
 
-        string GetBaseId(Bases aircraft)
+        string GetBaseId(Bases baseSelecionada)
         {
             try
             {
-                return aircraft.id.ToString();
+                return baseSelecionada.id.ToString();
             }
             catch (Exception)
             {

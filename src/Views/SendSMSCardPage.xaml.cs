@@ -51,14 +51,12 @@ namespace BrileRen.Views {
                 if(!await HasPermissions())
                     return;
                 var media = CrossMedia.Current;
-                var videoTask = media.TakeVideoAsync(new StoreVideoOptions {
+                var video = await media.TakeVideoAsync(new StoreVideoOptions {
                     Name = "video.mp4",
                     Directory = "DefaultVideos",
                     Quality = VideoQuality.High,
                     SaveToAlbum = true
                 });
-
-                var video = await videoTask;
                 if(video == null)
                     return;
                 viewModel.FilePath = video.Path;
@@ -81,9 +79,7 @@ namespace BrileRen.Views {
                     DefaultCamera = CameraDevice.Front
                 };
 
-                var takeImageTask = media.TakePhotoAsync(storeMediaOptions);
-
-                var image = await takeImageTask;
+                var image = await media.TakePhotoAsync(storeMediaOptions);
                 if(image == null)
                     return;
 
@@ -162,9 +158,9 @@ namespace BrileRen.Views {
             Device.BeginInvokeOnMainThread(() => {
                 // The server reply for a multipart upload is the created card as JSON; its hash_id
                 // opens the confirmation step, the same as the plain post path.
-                var smsCardr = JsonConvert.DeserializeObject<SmsCard>(e.Message);
+                var smsCard = JsonConvert.DeserializeObject<SmsCard>(e.Message);
 
-                viewModel.FinalPage(smsCardr.hash_id);
+                viewModel.FinalPage(smsCard.hash_id);
                 progress.IsVisible = false;
                 progress.Progress = 0;
             });
@@ -207,9 +203,9 @@ namespace BrileRen.Views {
 
                 // ProgressBar takes the 0 to 1 range, so 0.5 shows half a bar.
                 progress.Progress = 0.5;
-                var ScardSMS = await ServiceWS.SendSMSCard(CardSend);
-                if(ScardSMS != null) {
-                    viewModel.FinalPage(ScardSMS.hash_id);
+                var sentCard = await ServiceWS.SendSMSCard(CardSend);
+                if(sentCard != null) {
+                    viewModel.FinalPage(sentCard.hash_id);
                 }
             } else {
                 await CrossFileUploader.Current.UploadFileAsync(ServiceWS.GetUrlBase() + "/sms_cards", GetListFiles(), "Tag 1", ServiceWS.GetHeaders(false), BuildPostCard(CardSend));

@@ -54,8 +54,7 @@ namespace BrileRen.Views
             takeVideo.Clicked += async (sender, args) =>
             {
                 if (!await HasPermissions()) return;
-                var tt2 = CrossMedia.Current;
-                var video = new StoreVideoOptions()
+                var videoOptions = new StoreVideoOptions()
                 {
                     Name = "video.mp4",
                     Directory = "DefaultVideos",
@@ -63,25 +62,24 @@ namespace BrileRen.Views
                     Quality = VideoQuality.High
                 };
 
-                var filer = await tt2.TakeVideoAsync(video);
-                if (filer == null) return;
+                var video = await CrossMedia.Current.TakeVideoAsync(videoOptions);
+                if (video == null) return;
                 FrameVideo.IsVisible = true;
                 FrameImage.IsVisible = false;
                 FrameRecordAudio.IsVisible = false;
-                filePath = filer.Path;
+                filePath = video.Path;
                 videoPlayer.Source = new FileVideoSource
                 {
-                    File = filer.AlbumPath
+                    File = video.AlbumPath
                 };
                 videoPlayer.Play();
-                filer.Dispose();
+                video.Dispose();
             };
 
             takeImage.Clicked += async (sender, args) =>
             {
                 if (!await HasPermissions()) return;
-                var itt2 = CrossMedia.Current;
-                var filei = await itt2.TakePhotoAsync(new StoreCameraMediaOptions
+                var image = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
                 {
                     Directory = "Test",
                     SaveToAlbum = true,
@@ -91,12 +89,12 @@ namespace BrileRen.Views
                     MaxWidthHeight = 2000,
                     DefaultCamera = CameraDevice.Front
                 });
-                if (filei == null) return;
+                if (image == null) return;
                 FrameImage.IsVisible = true;
                 FrameRecordAudio.IsVisible = false;
                 FrameVideo.IsVisible = false;
-                filePath = filei.Path;
-                filei.Dispose();
+                filePath = image.Path;
+                image.Dispose();
 
                 if (recorder != null)
                     InitRecorder();
@@ -128,7 +126,7 @@ namespace BrileRen.Views
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                progress.Progress = ((double)e.Percentage) / 100;
+                progress.Progress = e.Percentage / 100;
             });
         }
 
