@@ -3,7 +3,6 @@ using Prism.Mvvm;
 using Prism.Navigation;
 using Xamarin.Forms;
 using BrileRen.Models;
-using Xamarin.Forms;
 using BrileRen.Helpers;
 using BrileRen.Views;
 

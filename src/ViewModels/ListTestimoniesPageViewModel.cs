@@ -24,7 +24,7 @@ namespace BrileRen.ViewModels
                 SetProperty(ref _testimonies, value);
             }
         }
-        private bool _isloading = new bool();
+        private bool _isloading;
 
         public bool IsLoading
         {

@@ -300,7 +300,7 @@ namespace BrileRen.Views
         {
             // ProvideValue is called with a null service provider, so the extension must resolve
             // the key without one; the result is cast to string.
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         private static Style GetStyle(string key)
