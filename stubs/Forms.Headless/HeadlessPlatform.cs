@@ -98,9 +98,8 @@ namespace Forms.Headless
                 if (_application != null)
                 {
                     _application.PropertyChanged -= OnPropertyChanged;
-                    var previous = _application;
+                    Watched.Remove(_application);
                     _application = null;
-                    Watched.Remove(previous);
                     Refresh();
                 }
                 _application = application;
@@ -185,7 +184,7 @@ namespace Forms.Headless
 
         private static string Describe()
         {
-            var page = Invoke(() => Leaf(_application?.MainPage));
+            var page = CurrentPage;
             var text = "Current page: " + (page == null ? "none" : page.GetType().Name);
             if (page != null)
                 text += " (" + string.Join(" | ", Screen.Texts()) + ")";
@@ -396,17 +395,16 @@ namespace Forms.Headless
                 return;
             scrollView.ScrollToRequested += (sender, e) =>
             {
-                var target = ((ScrollView)sender);
                 if (e.Mode == ScrollToMode.Element)
                 {
-                    var point = target.GetScrollPositionForElement((VisualElement)e.Element, e.Position);
-                    target.SetScrolledPosition(point.X, point.Y);
+                    var point = scrollView.GetScrollPositionForElement((VisualElement)e.Element, e.Position);
+                    scrollView.SetScrolledPosition(point.X, point.Y);
                 }
                 else
                 {
-                    target.SetScrolledPosition(e.ScrollX, e.ScrollY);
+                    scrollView.SetScrolledPosition(e.ScrollX, e.ScrollY);
                 }
-                target.SendScrollFinished();
+                scrollView.SendScrollFinished();
             };
         }
     }

@@ -21,7 +21,7 @@ namespace Forms.Headless
 
         /// <summary>The shown elements of type T on the current page (ListView rows included), in tree order.</summary>
         public static IReadOnlyList<T> FindAll<T>(Func<T, bool> predicate = null) where T : Element =>
-            HeadlessPlatform.Invoke(() => (IReadOnlyList<T>)OnPage().OfType<T>().Where(e => predicate == null || predicate(e)).ToList());
+            HeadlessPlatform.Invoke(() => OnPage().OfType<T>().Where(e => predicate == null || predicate(e)).ToList());
 
         /// <summary>The first shown element of type T on the current page that matches, or null.</summary>
         public static T Find<T>(Func<T, bool> predicate = null) where T : Element =>
@@ -60,7 +60,7 @@ namespace Forms.Headless
 
         /// <summary>The texts of the shown Labels, Buttons, TextCells and ToolbarItems of the current page, in tree order.</summary>
         public static IReadOnlyList<string> Texts() =>
-            HeadlessPlatform.Invoke(() => (IReadOnlyList<string>)OnPage()
+            HeadlessPlatform.Invoke(() => OnPage()
                 .Select(TextOf)
                 .Where(t => !string.IsNullOrEmpty(t))
                 .ToList());
