@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json.Nodes;
-using BrileRen.Host;
 using BrileRen.Server;
 using BrileRen.Views;
 using Forms.Headless;

@@ -49,7 +49,7 @@ namespace BrileRen.Tests
             Screen.Type(Screen.FindByName<Entry>("Subject"), subject);
             Screen.Type(Screen.FindByName<Entry>("Name"), "Joana Lima");
             Screen.Tap("Enviar");
-            var final = HeadlessPlatform.WaitForPage<SendTestimonyFinalPage>();
+            HeadlessPlatform.WaitForPage<SendTestimonyFinalPage>();
             Assert.Equal(AppLang.lblRelprevNotice, HeadlessPlatform.Alerts.Single().Message);
 
             var hashId = new ConfigDataAccess().GetHashIds().Single();
